@@ -70,7 +70,8 @@ namespace PritaRo {
 
         public void ClearLogObject() {
             if (_iSLLogging != null) {
-                Marshal.ReleaseComObject(_iSLLogging);
+                if (Marshal.IsComObject(_iSLLogging))
+                    Marshal.ReleaseComObject(_iSLLogging);
                 _iSLLogging = null;
             }
         }

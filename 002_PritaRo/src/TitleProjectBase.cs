@@ -208,7 +208,8 @@ namespace PritaRo
             }
 
             compCatMgr = null;
-            Marshal.ReleaseComObject(manager);
+            if (Marshal.IsComObject(manager))
+                Marshal.ReleaseComObject(manager);
 
             // на платформе x86 external элементы регистрирует sltmtitlewow64.dll
             try
@@ -242,7 +243,8 @@ namespace PritaRo
                 }
 
                 compCatMgr2 = null;
-                Marshal.ReleaseComObject(manager2);
+                if (Marshal.IsComObject(manager2))
+                    Marshal.ReleaseComObject(manager2);
             }
             catch
             { }
