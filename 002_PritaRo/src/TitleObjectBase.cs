@@ -21,7 +21,7 @@ using System.Security;
 using System.Security.Policy;
 using System.Diagnostics;
 using PritaRo.TitleProperties;
-using Microsoft.Vsa;
+using Microsoft.JScript.Vsa;
 
 namespace PritaRo
 {
@@ -593,7 +593,7 @@ namespace PritaRo
                     // down and rethrows through EndInvoke.
                     if (!ScriptHostSeparate.Execute())
                     {
-                        throw new Microsoft.Vsa.VsaException(Microsoft.Vsa.VsaError.UnknownError);
+                        throw new JSVsaException(JSVsaError.UnknownError);
                     }
                 }
                 catch

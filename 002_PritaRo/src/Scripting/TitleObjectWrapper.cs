@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
 using LogotypeLib;
-using Microsoft.Vsa;
+using Microsoft.JScript.Vsa;
 using Microsoft.JScript;
 
 #pragma warning disable 3009 // CS3009: base types of a class with an explicit 'Guid' attribute must also have an explicit 'Guid' attribute

@@ -16,8 +16,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Text;
 using System.Xml;
-using Microsoft.JScript;
-using Microsoft.Vsa;
+using Microsoft.JScript.Vsa;
 
 namespace PritaRo.Scripting {
 	/// <summary>
@@ -26,7 +25,7 @@ namespace PritaRo.Scripting {
 	/// be inherited to extend these abstractions
 	/// </summary>
 	[Guid("BB33B8FE-DE41-446c-AB07-3689854B4DD1")]
-	public class VsaScriptingHost : MarshalByRefObject, IJSVsaScriptingHost, IDisposable, IVsaSite {
+	public class VsaScriptingHost : MarshalByRefObject, IJSVsaScriptingHost, IDisposable, IJSVsaSite {
 		public static string[] DefaultAssemblyReferences = {
 			"Mscorlib.dll",
 			"System.dll",
@@ -50,8 +49,8 @@ namespace PritaRo.Scripting {
 		};
 
 		protected bool _disposed;
-		protected IVsaEngine _engine;
-		protected IVsaCodeItem _codeItem;
+		protected IJSVsaEngine _engine;
+		protected IJSVsaCodeItem _codeItem;
 		protected Hashtable _globalItemLookupTable;
 		private VsaScriptingLanguages _language;
 		string _name = "";
@@ -202,27 +201,27 @@ namespace PritaRo.Scripting {
 				// Setting this property always recompiles, because the debug options only take
 				// effect on the next compile. Encrypted source, or a host with _isRuntime false,
 				// always ends up with debug info off.
-				this.Compile(); // < -- added force to recompile.
+				this.Compile(false); // < -- added force to recompile.
 			}
 		}
 
 		/// <summary>
 		/// Compiles and runs the current state of the script.
 		/// </summary>
-		/// <exception cref="VsaException">compile and run failed</exception>
+		/// <exception cref="JSVsaException">compile and run failed</exception>
 		/// <returns>Returns false if the compilation and/or run fails.</returns>
 		public bool Execute() {
 			try{
-				if (Compile()){
+				if (Compile(true)){
 					return Run();
 				}
 				// A failed compile throws rather than returning false. A false result here only
 				// comes from Run when the engine is already running.
-				throw new VsaException(VsaError.EngineNotCompiled);
-			} catch (VsaException ex1) {
+				throw new JSVsaException(JSVsaError.EngineNotCompiled);
+			} catch (JSVsaException ex1) {
                 // The engine wraps some failures as UnknownError. Rethrowing the inner exception
                 // gives the caller the original exception type instead.
-                if (ex1.ErrorCode == VsaError.UnknownError && ex1.InnerException != null)
+                if (ex1.ErrorCode == JSVsaError.UnknownError && ex1.InnerException != null)
                     throw ex1.InnerException;
                 throw;
 			} catch (Exception) {
@@ -256,8 +255,9 @@ namespace PritaRo.Scripting {
 		/// <summary>
 		/// Compiles the script code.
 		/// </summary>
+		/// <param name="rethrowErrors">if set to <c>true</c> a failed compile throws; otherwise it returns false.</param>
 		/// <returns></returns>
-		public bool Compile() {
+		public bool Compile(bool rethrowErrors) {
 			// A running engine is reset first, raising CleanUp, and the source is set again so the
 			// NamespacesNeeded handlers rebuild the import header before compiling.
 			Reset();
@@ -275,9 +275,13 @@ namespace PritaRo.Scripting {
 				}
 			} catch (Exception innerException) {
 				OnCompilerError(new VsaCompilerFatalError(innerException));
+				if (rethrowErrors)
+					throw;
 			} finally {
 				OnCompileEnd(this, new VsaScriptingHostEventArgs(this));
 			}
+			if (rethrowErrors && !this.IsCompiled)
+				throw new JSVsaException(JSVsaError.EngineNotCompiled);
 			return this.IsCompiled;
 		}
 
@@ -393,8 +397,8 @@ namespace PritaRo.Scripting {
 		/// </summary>
 		/// <param name="language">The language that the engine is targeting.</param>
 		/// <returns>VSA Engine</returns>
-		protected IVsaEngine CreateLanguageSpecificEngine(VsaScriptingLanguages language) {
-			IVsaEngine engine = null;
+		protected IJSVsaEngine CreateLanguageSpecificEngine(VsaScriptingLanguages language) {
+			IJSVsaEngine engine = null;
 			switch (language) {
 				case VsaScriptingLanguages.JScript:
 					engine = new Microsoft.JScript.Vsa.VsaEngine();
@@ -416,7 +420,7 @@ namespace PritaRo.Scripting {
 			//quick way to identify an item by its' name
 			//this will iterate through all items currently in the script engine
 			//to determine if an item already exists
-			foreach (IVsaItem item in _engine.Items) {
+			foreach (IJSVsaItem item in _engine.Items) {
 				// Item names are matched case-insensitively, so "System.dll" and "system.dll"
 				// count as the same item.
 				if (string.Compare(item.Name, itemName, true) == 0)
@@ -431,11 +435,11 @@ namespace PritaRo.Scripting {
 		/// </summary>
 		/// <param name="itemName">Name of the item.</param>
 		/// <returns></returns>
-		public IVsaItem LookupEngineItem(string itemName) {
+		public IJSVsaItem LookupEngineItem(string itemName) {
 			//quick way to identify an item by its' name
 			//this will iterate through all items currently in the script engine
 			//to determine if an item already exists
-			foreach (IVsaItem item in _engine.Items) {
+			foreach (IJSVsaItem item in _engine.Items) {
 				if (string.Compare(item.Name, itemName, true) == 0)
 					return item;
 			}
@@ -448,7 +452,7 @@ namespace PritaRo.Scripting {
 		/// <param name="itemName">Name of the item.</param>
 		public virtual void AssertEngineItemUnique(string itemName) {
 			if (ContainsEngineItem(itemName)) {
-				IVsaItem item = LookupEngineItem(itemName);
+				IJSVsaItem item = LookupEngineItem(itemName);
 				throw new VsaItemAlreadyExistsException(item, itemName);
 			}
 		}
@@ -459,9 +463,9 @@ namespace PritaRo.Scripting {
 		/// <param name="itemName">Name of the item.</param>
 		/// <param name="assemblyName">Name of the assembly.</param>
 		/// <returns></returns>
-		public virtual IVsaReferenceItem CreateReferenceItem(string itemName, string assemblyName) {
+		public virtual IJSVsaReferenceItem CreateReferenceItem(string itemName, string assemblyName) {
 			AssertEngineItemUnique(itemName);
-			IVsaReferenceItem refItem = (IVsaReferenceItem)_engine.Items.CreateItem(itemName, VsaItemType.Reference, VsaItemFlag.None);
+			IJSVsaReferenceItem refItem = (IJSVsaReferenceItem)_engine.Items.CreateItem(itemName, JSVsaItemType.Reference, JSVsaItemFlag.None);
 			refItem.AssemblyName = assemblyName;
 			return refItem;
 		}
@@ -479,10 +483,10 @@ namespace PritaRo.Scripting {
 
 		private void CreateGlobalItemInternal(string itemName, bool isAnEventSource, object instance) {
 			AssertEngineItemUnique(itemName);
-			IVsaGlobalItem globalItem = (IVsaGlobalItem)_engine.Items.CreateItem(itemName, VsaItemType.AppGlobal, VsaItemFlag.None);
+			IJSVsaGlobalItem globalItem = (IJSVsaGlobalItem)_engine.Items.CreateItem(itemName, JSVsaItemType.AppGlobal, JSVsaItemFlag.None);
 			string fullName = instance.GetType().FullName;
 			globalItem.TypeString = fullName;
-			if (_language == VsaScriptingLanguages.VisualBasic)
+			if (_language == VsaScriptingLanguages.VBScript)
 				if (isAnEventSource)
 					_codeItem.AddEventSource(itemName, fullName);
 			_globalItemLookupTable.Add(itemName, instance);
@@ -503,11 +507,11 @@ namespace PritaRo.Scripting {
 
 		private void RemoveGlobalItemInternal(string itemName, object instance)
 		{
-			IVsaGlobalItem globalItem = LookupEngineItem(itemName) as IVsaGlobalItem;
+			IJSVsaGlobalItem globalItem = LookupEngineItem(itemName) as IJSVsaGlobalItem;
 			if (globalItem == null)
 				return;
 
-			if (_language == VsaScriptingLanguages.VisualBasic)
+			if (_language == VsaScriptingLanguages.VBScript)
 			{
 				try
 				{
@@ -536,7 +540,7 @@ namespace PritaRo.Scripting {
 			// Names are compared case-insensitively, so renaming "item" to "Item" throws here
 			// because the item itself matches the new name.
 			AssertEngineItemUnique(newName);
-			IVsaItem item = LookupEngineItem(oldName);
+			IJSVsaItem item = LookupEngineItem(oldName);
 			if (item == null)
 				return;
 			if (item != _codeItem){
@@ -574,17 +578,17 @@ namespace PritaRo.Scripting {
 		/// </summary>
 		/// <param name="itemName">Name of the item.</param>
 		/// <returns></returns>
-		protected virtual IVsaCodeItem CreateCodeItem(string itemName) {
+		protected virtual IJSVsaCodeItem CreateCodeItem(string itemName) {
 			//create our code item (the item/class we will write code in and compile)
 			AssertEngineItemUnique(itemName);
 
-			IVsaCodeItem codeItem = null;
+			IJSVsaCodeItem codeItem = null;
 			// A JScript code item is created with no flags, while other languages get a Module
 			// item.
 			if (_language == VsaScriptingLanguages.JScript) {
-				codeItem = (IVsaCodeItem)_engine.Items.CreateItem(itemName, VsaItemType.Code, VsaItemFlag.None);
+				codeItem = (IJSVsaCodeItem)_engine.Items.CreateItem(itemName, JSVsaItemType.Code, JSVsaItemFlag.None);
 			} else {
-				codeItem = (IVsaCodeItem)_engine.Items.CreateItem(itemName, VsaItemType.Code, VsaItemFlag.Module);
+				codeItem = (IJSVsaCodeItem)_engine.Items.CreateItem(itemName, JSVsaItemType.Code, JSVsaItemFlag.Module);
 			}
 			return codeItem;
 		}
@@ -597,7 +601,7 @@ namespace PritaRo.Scripting {
 			foreach (string name in assemblyNames) {
 				// The item name is the assembly name itself, so referencing the same assembly
 				// twice throws VsaItemAlreadyExistsException.
-				IVsaReferenceItem item = CreateReferenceItem(name, name);
+				IJSVsaReferenceItem item = CreateReferenceItem(name, name);
 				item.AssemblyName = name;
 			}
 		}
@@ -612,13 +616,13 @@ namespace PritaRo.Scripting {
 		/// <summary>
 		/// The VSA VsaEngine the host is using to process script code
 		/// </summary>
-		public virtual IVsaEngine VsaEngine {
+		public virtual IJSVsaEngine VsaEngine {
 			get { return _engine; }
 		}
 		/// <summary>
 		/// The VSA VsaSite the host is using to process script code
 		/// </summary>
-		public virtual IVsaSite VsaSite {
+		public virtual IJSVsaSite VsaSite {
 			get { return this; }
 		}
 		/// <summary>
@@ -806,14 +810,14 @@ namespace PritaRo.Scripting {
 		/// <param name="error">Object containig the error details</param>
 		/// <returns></returns>
 		/// <remarks>Occurrs when errors happen</remarks>
-		public bool OnCompilerError(IVsaError error) {
+		public bool OnCompilerError(IJSVsaError error) {
 			OnCompileErrorEvent(this, new VsaScriptingHostCompileErrorEventEventArgs(error));
 			// Returning true asks the engine to keep reporting further errors instead of stopping
 			// at this one.
 			return true;
 		}
 		/// <summary>
-		/// This method is called when the IVsaEngine instance is ready to serialize
+		/// This method is called when the IJSVsaEngine instance is ready to serialize
 		/// the state of the compiled script.
 		/// </summary>
 		/// <param name="pe">Portable executable file image</param>
@@ -886,12 +890,12 @@ namespace PritaRo.Scripting {
 
 
 		[Serializable]
-		internal class VsaCompilerFatalError : IVsaError {
+		internal class VsaCompilerFatalError : IJSVsaError {
 			Exception _exception;
 			public VsaCompilerFatalError(Exception ex) {
 				_exception = ex;
 			}
-			#region IVsaError Members
+			#region IJSVsaError Members
 			public string Description {
 				get {
 					string description = _exception.Message;
@@ -899,7 +903,7 @@ namespace PritaRo.Scripting {
 					if (String.IsNullOrEmpty(description)) {
 						// When the exception has no message, the description falls back to the VSA
 						// error code name, or to a fixed text for other exception types.
-						description = _exception is VsaException ? ((VsaException)_exception).ErrorCode.ToString() : "VsaCompiler.UnknownError";
+						description = _exception is JSVsaException ? ((JSVsaException)_exception).ErrorCode.ToString() : "VsaCompiler.UnknownError";
 					}
 
 					return description;
@@ -918,7 +922,7 @@ namespace PritaRo.Scripting {
 				get {
 					// All of our exceptions contain error codes
 					// Use the unknown error code for other types of exceptions
-					return _exception is VsaException ? (int)((VsaException)_exception).ErrorCode : (int)VsaError.UnknownError;
+					return _exception is JSVsaException ? (int)((JSVsaException)_exception).ErrorCode : (int)JSVsaError.UnknownError;
 				}
 			}
 			public int Severity {
@@ -927,7 +931,7 @@ namespace PritaRo.Scripting {
 					return 0;
 				}
 			}
-			public IVsaItem SourceItem {
+			public IJSVsaItem SourceItem {
 				get { return null; }
 			}
 			public string SourceMoniker {
