@@ -45,6 +45,7 @@ namespace LogotypeLib
             Prop("PlayMode", MELVETROKnownTypes.MELVETRO_ENUM, Editable | MELVETROPropertyFlags.SLPF_DONTCHECKRANGE, 0, new string[] { "Once", "Loop" }),
             Prop("OnAirNotify", MELVETROKnownTypes.MELVETRO_ENUM, Shown, 0, new string[] { "Off", "On" }),
             Prop("LastNotify", MELVETROKnownTypes.MELVETRO_STRING, Info, "", null),
+            Prop("Layer", MELVETROKnownTypes.MELVETRO_INT, Info, 0, new int[] { 0, int.MaxValue }),
         };
         readonly MELVETROPropertyInfo[] _fontInfos =
         {
@@ -192,7 +193,8 @@ namespace LogotypeLib
 
         public void Init(object target, object resourceHolder, int zOrder)
         {
-            set_NProp("ZOrder", zOrder);
+            // The z-order the element is drawn at; the ZOrder property keeps 0 for "given here".
+            set_NProp("Layer", zOrder);
         }
 
         public void Uninit()

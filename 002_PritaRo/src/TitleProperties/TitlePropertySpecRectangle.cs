@@ -41,8 +41,8 @@ namespace PritaRo.TitleProperties
 				Rectangle r = (Rectangle)value;
 				sary[(int)RectangleIndex.Left] = r.Left;
 				sary[(int)RectangleIndex.Top] = r.Top;
-				sary[(int)RectangleIndex.Width] = r.Right;
-				sary[(int)RectangleIndex.Height] = r.Bottom;
+				sary[(int)RectangleIndex.Width] = r.Width;
+				sary[(int)RectangleIndex.Height] = r.Height;
 							
 				Region.Design.set_Prop( Index , (System.Object)sary );
 				// Clip rectangles are rebuilt after every change to the rectangle.
