@@ -536,7 +536,7 @@ namespace PritaRo
         /// <summary>
         /// TV standard helper
         /// </summary>
-        ExtendedInterface.TV.TVStandardHelper _standardHelper = ExtendedInterface.TV.TVStandardHelper.Default;
+        TVStandardHelper _standardHelper = TVStandardHelper.Default;
 
         /// <summary>
         /// screen size (DX/DY)
@@ -576,28 +576,28 @@ namespace PritaRo
         /// Standard
         /// </summary>
         [Browsable(false)]
-        public virtual ExtendedInterface.TV.EStandard Standard
+        public virtual EStandard Standard
         {
             get { return _standardHelper.Standard; }
             set 
             { 
-                ExtendedInterface.TV.TVStandardHelper standardHelper = null;
+                TVStandardHelper standardHelper = null;
 
-                if (value == ExtendedInterface.TV.EStandard.eUnknown)
+                if (value == EStandard.Custom)
                 {
-                    // For eUnknown, a custom standard is built from the current frame rate, size
+                    // For Custom, a custom standard is built from the current frame rate, size
                     // and interlace flag, with the flag passed as 1 or 0.
-                    standardHelper = new ExtendedInterface.TV.TVStandardHelper(_standardHelper.FrameRate, _standardHelper.ScreenSize, _standardHelper.Interlaced ? 1 : 0);
+                    standardHelper = new TVStandardHelper(_standardHelper.FrameRate, _standardHelper.ScreenSize, _standardHelper.Interlaced ? 1 : 0);
                 }
                 else
                 {
-                    standardHelper = ExtendedInterface.TV.TVStandardHelper.GetFromEnum(value);
+                    standardHelper = TVStandardHelper.GetFromEnum(value);
                 }
 
                 // A standard that GetFromEnum does not resolve falls back to the default helper.
                 if (standardHelper == null)
                 {
-                    standardHelper = ExtendedInterface.TV.TVStandardHelper.Default;
+                    standardHelper = TVStandardHelper.Default;
                 }
 
                 _standardHelper = standardHelper;
@@ -998,13 +998,13 @@ namespace PritaRo
                 var sizeConv = new SizeConverter();
                 Size screenSize = (Size)sizeConv.ConvertFromInvariantString(reader[strSizeXMLAttr]);
 
-                ExtendedInterface.TV.TVStandardHelper standardHelper = 
-                    ExtendedInterface.TV.TVStandardHelper.GetFromParam(frameRate, screenSize, interlaced);
+                TVStandardHelper standardHelper = 
+                    TVStandardHelper.GetFromParam(frameRate, screenSize, interlaced);
                 FrameRate = standardHelper.FrameRate;
                 ScreenSize = standardHelper.ScreenSize;
                 Interlaced = standardHelper.Interlaced;
                 // Standard must be assigned after FrameRate, ScreenSize and Interlaced: for
-                // eUnknown the setter rebuilds the helper from those three current values, and for
+                // Custom the setter rebuilds the helper from those three current values, and for
                 // any other standard it replaces them with the table values.
                 Standard = standardHelper.Standard;
 

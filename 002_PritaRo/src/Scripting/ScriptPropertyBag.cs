@@ -348,12 +348,12 @@ namespace PritaRo.Scripting
                 if (val != null)
                 {
                     // We have value. SetValue. This causes an attempt to update header_prop.txt.
-                    (this as ExtendedInterface.Windows.Forms.PropertyBag).OnSetValue(e);
+                    this.OnSetValue(e);
                 }
                 else
                 {
                     // No stored value. Let the field read its own value.
-                    (this as ExtendedInterface.Windows.Forms.PropertyBag).OnGetValue(e);
+                    this.OnGetValue(e);
                 }
             }
         }

@@ -627,7 +627,7 @@ namespace PritaRo.TitleProperties {
         }
 
         // Int32
-        Int32 ExtendedInterface.Windows.Forms.INumEditable<int>.DefaultValue {
+        Int32 INumEditable<Int32>.DefaultValue {
           get { return (Int32)_parent.DefaultValue; }
         }
         public Int32 Min { get { return _min; } }
