@@ -536,13 +536,13 @@ namespace PritaRo
 
             if (IsScriptRunning)
             {
-                // Only a value the script reports as handled replaces the bag's value. Color
-                // properties arrive as Int32 and are wrapped for the property grid.
+                // Only a value the script reports as handled replaces the bag's value. Enum
+                // properties arrive as their Int32 index and are wrapped for the property grid.
                 object ret = ScriptWrapper.OnGetPropertyValue(e.Property.Name, out bHandled);
                 if (bHandled)
                 {
                     ScriptPropertyBag.ScriptPropertySpec TiPropType = e.Property as ScriptPropertyBag.ScriptPropertySpec;
-                    if (TiPropType.Info.type == ScriptPropertyKnownTypes.tiPropertyColor)
+                    if (TiPropType.Info.type == ScriptPropertyKnownTypes.eEnum)
                     {
                         e.Value = new ScriptPropertyBag.ScriptTitleEnum((Int32)ret, TiPropType);
                     }
@@ -559,9 +559,9 @@ namespace PritaRo
             if (IsScriptRunning)
             {
                 ScriptPropertyBag.ScriptPropertySpec TiPropType = e.Property as ScriptPropertyBag.ScriptPropertySpec;
-                // The reverse of GetValue: color values are unwrapped to their integer before they
+                // The reverse of GetValue: enum values are unwrapped to their index before they
                 // reach the script.
-                if (TiPropType.Info.type == ScriptPropertyKnownTypes.tiPropertyColor)
+                if (TiPropType.Info.type == ScriptPropertyKnownTypes.eEnum)
                 {
                     ScriptWrapper.OnSetPropertyValue(e.Property.Name, ((ScriptPropertyBag.ScriptTitleEnum)e.Value).Value);
                 }

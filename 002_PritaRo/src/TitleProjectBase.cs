@@ -15,7 +15,6 @@ using PritaRo.Properties;
 using PritaRo.Scripting;
 using ExtendedInterface.Localization;
 using SLTitleSecurity;
-using PritaRo.Notifications;
 using SLLogDllLib;
 using SLTOOLKITLib;
 

@@ -101,9 +101,22 @@ namespace ExtendedInterface.Windows.Forms
             public override string Description { get { return spec.Description ?? base.Description; } }
             public override TypeConverter Converter { get { return spec.Converter; } }
 
+            /// <summary>The spec's editor, else one named by an EditorAttribute among its attributes.</summary>
             public override object GetEditor(Type editorBaseType)
             {
-                return spec.GetEditor(editorBaseType);
+                object editor = spec.GetEditor(editorBaseType);
+                if (editor == null && spec.Attributes != null)
+                {
+                    foreach (Attribute a in spec.Attributes)
+                    {
+                        EditorAttribute ea = a as EditorAttribute;
+                        if (ea != null && Type.GetType(ea.EditorBaseTypeName) == editorBaseType)
+                        {
+                            return Activator.CreateInstance(Type.GetType(ea.EditorTypeName));
+                        }
+                    }
+                }
+                return editor;
             }
 
             protected override void FillAttributes(IList attributeList)

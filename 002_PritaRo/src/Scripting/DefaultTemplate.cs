@@ -107,7 +107,7 @@ namespace PritaRo.Scripting
         {
             get; private set;
         }
-        public ScriptTemplate(string name, LogotypeLib.VsaScriptingLanguages language, string description, string code)
+        public ScriptTemplate(string name, VsaScriptingLanguages language, string description, string code)
             : base(code, language)
 		{
             this.Name = name;
@@ -143,7 +143,7 @@ namespace PritaRo.Scripting
 		/// </summary>
 		public DefaultTemplate()
 			: base(PritaRo.Properties.Resources.DefaultScript,
-			   LogotypeLib.VsaScriptingLanguages.eJScript,
+			   VsaScriptingLanguages.JScript,
 			   PritaRo.Properties.Resources.DefaultScriptDescription,
                "import System.IO;\r\n" +
                "import PritaRo.Scripting;\r\n" +
@@ -459,7 +459,7 @@ namespace PritaRo.Scripting
         /// </summary>
         public SimpleTemplate()
             : base(PritaRo.Properties.Resources.SimpleScript,
-               LogotypeLib.VsaScriptingLanguages.eJScript,
+               VsaScriptingLanguages.JScript,
                PritaRo.Properties.Resources.SimpleScriptDescription,
                "import System.IO;\r\n" +
                "import PritaRo.Scripting;\r\n" +

@@ -62,7 +62,7 @@ namespace PritaRo.Scripting
 			// Default.
             if (descr.spec.DefaultValue != null)
             {
-                if (info.type == ScriptPropertyKnownTypes.Enum)
+                if (info.type == ScriptPropertyKnownTypes.eEnum)
                 {
                     ScriptTitleEnum ste = descr.spec.DefaultValue as ScriptTitleEnum;
                     if (ste != null)
@@ -92,7 +92,7 @@ namespace PritaRo.Scripting
             object val = descr.GetValue(descr.spec);
             if (val != null)
 			{
-                if (info.type == ScriptPropertyKnownTypes.FileName)
+                if (info.type == ScriptPropertyKnownTypes.eFileName)
                 {
                     // get rid of destination dir info.
                     // This info is reconstructed at Load time.
@@ -110,7 +110,7 @@ namespace PritaRo.Scripting
                         xmlWr.WriteString(val2);
                     }
                 }
-                else if (info.type == ScriptPropertyKnownTypes.FolderName)
+                else if (info.type == ScriptPropertyKnownTypes.eFolder)
                 {
                     // get rid of destination dir info.
                     // This info is reconstructed at Load time.
@@ -136,7 +136,7 @@ namespace PritaRo.Scripting
                         xmlWr.WriteString(val2);
                     }
                 }
-                else if (info.type == ScriptPropertyKnownTypes.Enum)
+                else if (info.type == ScriptPropertyKnownTypes.eEnum)
                 {
                     ScriptTitleEnum ste = val as ScriptTitleEnum;
                     if (ste != null)
@@ -273,7 +273,7 @@ namespace PritaRo.Scripting
                         string s = xmlRd.ReadString();
                         if (!string.IsNullOrEmpty(s))
                         {
-                            if (property.Info.type == ScriptPropertyKnownTypes.FileName)
+                            if (property.Info.type == ScriptPropertyKnownTypes.eFileName)
                             {
                                 // reconstruct destination dir info.
                                 if (!string.IsNullOrEmpty(TitlePropertySpecFileName.DestinationDir))
@@ -290,7 +290,7 @@ namespace PritaRo.Scripting
                                 s = Path.GetFullPath(s);
                                 pd.SetValue(null, s);
                             }
-                            else if (property.Info.type == ScriptPropertyKnownTypes.FolderName)
+                            else if (property.Info.type == ScriptPropertyKnownTypes.eFolder)
                             {
                                 // reconstruct destination dir info.
                                 if (!Path.IsPathRooted(s) && !string.IsNullOrEmpty(TitlePropertySpecFileName.DestinationDir))
@@ -302,7 +302,7 @@ namespace PritaRo.Scripting
                                 s = Path.GetFullPath(s);
                                 pd.SetValue(null, s);
                             }
-                            else if (property.Info.type == ScriptPropertyKnownTypes.Enum)
+                            else if (property.Info.type == ScriptPropertyKnownTypes.eEnum)
                             {
                                 // Enum values are stored as an index into the spec's strings, not
                                 // as the displayed text. A non-numeric value or an index outside
@@ -400,7 +400,7 @@ namespace PritaRo.Scripting
             }
 
             ScriptPropertyInfo t = (e.Property as ScriptPropertyBag.ScriptPropertySpec).Info;
-            if (t.type == ScriptPropertyKnownTypes.Int)
+            if (t.type == ScriptPropertyKnownTypes.eInt)
             {
                 int val = 0;
                 if (e.Value is string)
@@ -424,7 +424,7 @@ namespace PritaRo.Scripting
                     e.Value = System.Math.Max(vals[0], System.Math.Min(vals[1], val));
                 }
             }
-            if (t.type == ScriptPropertyKnownTypes.Double)
+            if (t.type == ScriptPropertyKnownTypes.eDouble)
             {
                 double val = 0;
                 if (e.Value is string)
@@ -884,10 +884,10 @@ namespace PritaRo.Scripting
 
                 // The merge flag is true only when the read-only or hide hint is set.
                 MergablePropertyAttribute attr
-                    = new MergablePropertyAttribute((this._flags & (ScriptPropertyFlags.ReadOnlyHint | ScriptPropertyFlags.HideHint)) != 0);
+                    = new MergablePropertyAttribute((this._flags & (ScriptPropertyFlags.ReadOnly | ScriptPropertyFlags.Browsable)) != 0);
                 attrs.Add(attr);
                 // special case
-                if (info.type == ScriptPropertyKnownTypes.FileName)
+                if (info.type == ScriptPropertyKnownTypes.eFileName)
                 {
                     string filter = info.extra as string;
                     if (!string.IsNullOrEmpty(filter))
@@ -895,7 +895,7 @@ namespace PritaRo.Scripting
                         attrs.Add(new TitleFileNameFilterAttribute(filter));
                     }
                 }
-                else if (info.type == ScriptPropertyKnownTypes.Enum)
+                else if (info.type == ScriptPropertyKnownTypes.eEnum)
                 {
                     // The choice strings must be set before the default is wrapped in a
                     // ScriptTitleEnum, because its constructor and Value setter check against
@@ -935,7 +935,7 @@ namespace PritaRo.Scripting
             {
                 get
                 {
-                    bool readOnly = ((this._flags & (ScriptPropertyFlags.ReadOnlyHint)) != 0);
+                    bool readOnly = ((this._flags & (ScriptPropertyFlags.ReadOnly)) != 0);
                     return readOnly;
                 }
             }
@@ -944,7 +944,7 @@ namespace PritaRo.Scripting
             {
                 get
                 {
-                    bool browsable = ((this._flags & (ScriptPropertyFlags.HideHint)) != 0);
+                    bool browsable = ((this._flags & (ScriptPropertyFlags.Browsable)) != 0);
                     return browsable;
                 }
             }
@@ -1063,19 +1063,19 @@ namespace PritaRo.Scripting
             {
                 switch (info.type)
                 {
-                    case ScriptPropertyKnownTypes.Int:
+                    case ScriptPropertyKnownTypes.eInt:
                         return typeof(int);
-                    case ScriptPropertyKnownTypes.Double:
+                    case ScriptPropertyKnownTypes.eDouble:
                         return typeof(double);
-                    case ScriptPropertyKnownTypes.Str:
+                    case ScriptPropertyKnownTypes.eString:
                         return typeof(string);
-                    case ScriptPropertyKnownTypes.FileName:
+                    case ScriptPropertyKnownTypes.eFileName:
                         return typeof(string);
-                    case ScriptPropertyKnownTypes.Bool:
+                    case ScriptPropertyKnownTypes.eBool:
                         return typeof(bool);
-                    case ScriptPropertyKnownTypes.Color:
+                    case ScriptPropertyKnownTypes.eColor:
                         return typeof(Color);
-                    case ScriptPropertyKnownTypes.SimpleClass:
+                    case ScriptPropertyKnownTypes.eSystemType:
                         // SimpleClass takes its type either as a Type object or as an
                         // assembly-qualified name. A name that cannot be resolved gives null.
                         if (info.extra is Type)
@@ -1095,9 +1095,9 @@ namespace PritaRo.Scripting
                             }
                         }
                         return null;
-                    case ScriptPropertyKnownTypes.FolderName:
+                    case ScriptPropertyKnownTypes.eFolder:
                         return typeof(string);
-                    case ScriptPropertyKnownTypes.Enum:
+                    case ScriptPropertyKnownTypes.eEnum:
                         return typeof(ScriptTitleEnum);
                     default:
                         // Any type value outside the known list throws, which makes the spec
@@ -1114,25 +1114,25 @@ namespace PritaRo.Scripting
                 // Supported UI Editors.
                 switch (t)
                 {
-                    case ScriptPropertyKnownTypes.Int:
+                    case ScriptPropertyKnownTypes.eInt:
                         // type wish editor
                         return null;
-                    case ScriptPropertyKnownTypes.Double:
+                    case ScriptPropertyKnownTypes.eDouble:
                         // type wish editor
                         return null;
-                    case ScriptPropertyKnownTypes.Str:
+                    case ScriptPropertyKnownTypes.eString:
                         return null;
-                    case ScriptPropertyKnownTypes.FileName:
+                    case ScriptPropertyKnownTypes.eFileName:
                         return typeof(TitleFileNameEditor).AssemblyQualifiedName;
-                    case ScriptPropertyKnownTypes.Bool:
+                    case ScriptPropertyKnownTypes.eBool:
                         return null;
-                    case ScriptPropertyKnownTypes.Color:
+                    case ScriptPropertyKnownTypes.eColor:
                         return typeof(ExtendedInterface.Windows.Forms.ProprtyGridCustomizer.ColorEditor).AssemblyQualifiedName;
-                    case ScriptPropertyKnownTypes.SimpleClass:
+                    case ScriptPropertyKnownTypes.eSystemType:
                         return null;
-                    case ScriptPropertyKnownTypes.FolderName:
+                    case ScriptPropertyKnownTypes.eFolder:
                         return typeof(TitleFolderNameEditor).AssemblyQualifiedName;
-                    case ScriptPropertyKnownTypes.Enum:
+                    case ScriptPropertyKnownTypes.eEnum:
                         return null;
                     default:
                         // don't support rest of UIEditor types.
@@ -1149,23 +1149,23 @@ namespace PritaRo.Scripting
                 // Supported type converters.
                 switch (t)
                 {
-                    case ScriptPropertyKnownTypes.Int:
+                    case ScriptPropertyKnownTypes.eInt:
                         return null;
-                    case ScriptPropertyKnownTypes.Double:
+                    case ScriptPropertyKnownTypes.eDouble:
                         return typeof(TitleDoubleConverter).AssemblyQualifiedName;
-                    case ScriptPropertyKnownTypes.Str:
+                    case ScriptPropertyKnownTypes.eString:
                         return null;
-                    case ScriptPropertyKnownTypes.FileName:
+                    case ScriptPropertyKnownTypes.eFileName:
                         return null;
-                    case ScriptPropertyKnownTypes.Bool:
+                    case ScriptPropertyKnownTypes.eBool:
                         return null;
-                    case ScriptPropertyKnownTypes.Color:
+                    case ScriptPropertyKnownTypes.eColor:
                         return null;
-                    case ScriptPropertyKnownTypes.SimpleClass:
+                    case ScriptPropertyKnownTypes.eSystemType:
                         return null;
-                    case ScriptPropertyKnownTypes.FolderName:
+                    case ScriptPropertyKnownTypes.eFolder:
                         return null;
-                    case ScriptPropertyKnownTypes.Enum:
+                    case ScriptPropertyKnownTypes.eEnum:
                         // Enum properties need ScriptEnumConverter for their text conversion and
                         // drop-down list.
                         return typeof(ScriptEnumConverter).AssemblyQualifiedName;

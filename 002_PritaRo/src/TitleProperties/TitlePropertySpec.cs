@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Xml;
 using LogotypeLib;
 using System.Drawing.Design;
-using PritaRo.TitleOwner;
 
 namespace PritaRo.TitleProperties
 {

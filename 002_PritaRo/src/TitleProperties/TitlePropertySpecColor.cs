@@ -2,7 +2,6 @@ using System;
 using ExtendedInterface.Localization;
 using System.Xml;
 using LogotypeLib;
-using PritaRo.TitleOwner;
 
 namespace PritaRo.TitleProperties
 {

@@ -3,7 +3,6 @@ using ExtendedInterface.Localization;
 using System.Xml;
 using LogotypeLib;
 using System.Drawing.Design;
-using PritaRo.TitleOwner;
 
 namespace PritaRo.TitleProperties
 {

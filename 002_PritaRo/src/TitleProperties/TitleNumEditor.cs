@@ -1,0 +1,93 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Design;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+using ExtendedInterface.Windows.Forms;
+
+namespace PritaRo.TitleProperties
+{
+    /// <summary>
+    /// Drop-down track bar for numeric properties (INumEditable&lt;T&gt;); range, precision and
+    /// default come from the first property found, and every change is written to all of them
+    /// while the bar moves.
+    /// </summary>
+    public class TitleNumEditor<T> : UITypeEditor where T : IConvertible
+    {
+        private INumEditable<T>[] _propSpecs;
+
+        public TitleNumEditor()
+        {
+        }
+
+        /// <summary>
+        /// The specs behind the edited row: from the bag, or from each bag of a multi-selection.
+        /// Null when none is numeric of type T.
+        /// </summary>
+        public virtual INumEditable<T>[] FindPropertySpec(ITypeDescriptorContext context)
+        {
+            ArrayList specs = new ArrayList();
+            IEnumerable bags = context.Instance as Array ?? new object[] { context.Instance };
+            foreach (object o in bags)
+            {
+                PropertyBag bag = o as PropertyBag;
+                int index = bag != null ? bag.Properties.IndexOf(context.PropertyDescriptor.Name) : -1;
+                if (index != -1 && bag.Properties[index] is INumEditable<T>)
+                {
+                    specs.Add(bag.Properties[index]);
+                }
+            }
+            return specs.Count == 0 ? null : (INumEditable<T>[])specs.ToArray(typeof(INumEditable<T>));
+        }
+
+        public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
+        {
+            if (context == null || context.Instance == null || provider == null)
+            {
+                return value;
+            }
+            IWindowsFormsEditorService service = provider.GetService(typeof(IWindowsFormsEditorService)) as IWindowsFormsEditorService;
+            _propSpecs = FindPropertySpec(context);
+            if (service != null && _propSpecs != null)
+            {
+                TrackBarExDouble track = new TrackBarExDouble();
+                track.BackColor = SystemColors.Control;
+                track.BeginInit();
+                track.Precision = _propSpecs[0].Precision;
+                track.Minimum = Convert.ToDouble(_propSpecs[0].Min);
+                track.Maximum = Convert.ToDouble(_propSpecs[0].Max);
+                track.EndInit();
+                track.Value = Convert.ToDouble(value is T ? value : _propSpecs[0].DefaultValue);
+                track.ValueChanged += track_ValueChanged;
+
+                Control grid = service as Control;
+                if (grid != null)
+                {
+                    Point p = grid.PointToScreen(new Point(grid.Width - track.Width, grid.Height));
+                    track.Location = new Point(Math.Max(0, p.X), Math.Max(0, p.Y));
+                }
+                service.ShowDialog(track);
+                track.ValueChanged -= track_ValueChanged;
+                track.Dispose();
+                _propSpecs = null;
+            }
+            return value;
+        }
+
+        public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context)
+        {
+            return UITypeEditorEditStyle.DropDown;
+        }
+
+        private void track_ValueChanged(object sender, EventArgs e)
+        {
+            object val = Convert.ChangeType(((TrackBarExDouble)sender).Value, typeof(T));
+            foreach (INumEditable<T> spec in _propSpecs)
+            {
+                spec.Value = val;
+            }
+        }
+    }
+}
