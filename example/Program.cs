@@ -1,20 +1,48 @@
 using System;
-using PritaRo;
+using System.IO;
+using PritaRo.TitleProperties;
 
 namespace PritaRo.Example
 {
     /// <summary>
-    /// The caller's part of the library: prints the TV standards it knows.
+    /// The caller's part of the library: loads the sample title project, prints its title objects
+    /// with their regions and property values, and saves it to the file named on the command line.
     /// </summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            foreach (EStandard standard in Enum.GetValues(typeof(EStandard)))
+            // A console program: boxes answer by themselves, and warnings are answered No.
+            WarningBox.Suppress = true;
+            string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.title");
+            using (ExampleProject project = new ExampleProject())
             {
-                TVStandardHelper helper = TVStandardHelper.GetFromEnum(standard);
-                Console.WriteLine("{0,-18} {1}x{2} {3} fps {4}", helper.Standard, helper.ScreenSize.Width,
-                    helper.ScreenSize.Height, helper.FrameRate, helper.Interlaced ? "interlaced" : "progressive");
+                using (FileStream stream = File.OpenRead(sample))
+                {
+                    project.LoadFromStream(stream, 0);
+                }
+                Console.WriteLine("{0}: {1}x{2}, {3} fps, {4}", project.Name, project.DX, project.DY, project.FrameRate, project.Standard);
+                foreach (TitleObjectBase titleObject in project.Items)
+                {
+                    Console.WriteLine("{0} (z-order {1}, chief {2}, script {3})", titleObject.Name, titleObject.ZOrderBase,
+                        titleObject.Names[titleObject.ChiefElementIndex], titleObject.ScriptPresent);
+                    foreach (TitleRegionBase region in titleObject.Items)
+                    {
+                        Console.WriteLine("  {0}", region.FullName);
+                        foreach (TitlePropertySpec spec in region.PropertyBag.Properties)
+                        {
+                            Console.WriteLine("    {0} = {1}", spec.Name, spec.Value);
+                        }
+                    }
+                }
+                if (args.Length > 0)
+                {
+                    using (FileStream stream = File.Create(args[0]))
+                    {
+                        project.SaveToStream(stream, false, args[0]);
+                    }
+                    Console.WriteLine("Saved to {0}", args[0]);
+                }
             }
             return 0;
         }

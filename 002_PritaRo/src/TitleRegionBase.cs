@@ -299,32 +299,31 @@ namespace PritaRo
         }
 
         /// <summary>
-        /// Rebuilds Rect from the element's first rectangle property, or from its position and
-        /// size properties, clipped to the screen.
+        /// Rebuilds Rect from the element's position and size properties, or else from its first
+        /// rectangle property, clipped to the screen.
         /// </summary>
         public void BuildClipRects()
         {
-            Point location = Point.Empty;
-            Size size = Size.Empty;
-            foreach (PropertySpec spec in PropertyBag.Properties)
+            Point? location = null;
+            Size? size = null;
+            Rectangle? rect = null;
+            foreach (TitlePropertySpec spec in PropertyBag.Properties)
             {
-                if (spec is TitlePropertySpecRectangle)
+                if (spec is TitlePropertySpecPoint && location == null)
                 {
-                    Rectangle r = (Rectangle)((TitlePropertySpec)spec).Value;
-                    location = r.Location;
-                    size = r.Size;
-                    break;
+                    location = (Point)spec.Value;
                 }
-                if (spec is TitlePropertySpecPoint && location == Point.Empty)
+                else if (spec is TitlePropertySpecSize && size == null)
                 {
-                    location = (Point)((TitlePropertySpec)spec).Value;
+                    size = (Size)spec.Value;
                 }
-                if (spec is TitlePropertySpecSize && size == Size.Empty)
+                else if (spec is TitlePropertySpecRectangle && rect == null)
                 {
-                    size = (Size)((TitlePropertySpec)spec).Value;
+                    rect = (Rectangle)spec.Value;
                 }
             }
-            _rect = Rectangle.Intersect(new Rectangle(location, size), new Rectangle(Point.Empty, ParentBase.ScreenSize));
+            Rectangle r = location != null && size != null ? new Rectangle(location.Value, size.Value) : rect.GetValueOrDefault();
+            _rect = Rectangle.Intersect(r, new Rectangle(Point.Empty, ParentBase.ScreenSize));
         }
 
         /// <summary>

@@ -41,9 +41,9 @@ namespace PritaRo.Scripting
         internal void host_GlobalItemsNeeded(object sender, VsaScriptingHostEventArgs e)
         {
             e.Host.CreateGlobalItem("titleRoot", new ObjectHandle(this), false);
-            if (_parent.Items.Count > 0)
+            if (_parent.ChiefPresent)
             {
-                e.Host.CreateGlobalItem("chief", new ObjectHandle(_parent.Items[_parent.ChiefElementIndex].ScriptWrapper), false);
+                e.Host.CreateGlobalItem("chief", new ObjectHandle(_parent.Items[_parent.ChiefElementIndex - 1].ScriptWrapper), false);
             }
 
             // regions
@@ -367,7 +367,7 @@ namespace PritaRo.Scripting
         /// <summary>主要ｴﾚﾒﾝﾄ</summary>
         public TitleElementWrapper chief
         {
-            get { if (_parent.ChiefPresent) return (_parent.Items[_parent.ChiefElementIndex].ScriptWrapper); else return null; }
+            get { if (_parent.ChiefPresent) return (_parent.Items[_parent.ChiefElementIndex - 1].ScriptWrapper); else return null; }
         }
         /// <summary>ﾀｲﾄﾙﾌﾚｰﾑﾚｰﾄ(fps)(読み取り専用)</summary>
         public double FrameRate

@@ -1,0 +1,77 @@
+using System;
+using System.Xml;
+using LogotypeLib;
+using SLTitleHelperLib;
+using SLTOOLKITLib;
+
+namespace PritaRo.Example
+{
+    /// <summary>
+    /// The caller's title project: its title objects are ExampleTitleObjects.
+    /// </summary>
+    public class ExampleProject : TitleProjectBase
+    {
+        protected override TitleObjectBase DeserializeTitleObject(XmlTextReader reader)
+        {
+            ExampleTitleObject titleObject = new ExampleTitleObject(this);
+            titleObject.Deserialize(reader);
+            return titleObject;
+        }
+
+        /// <summary>
+        /// Checks the target, then starts every title object on it.
+        /// </summary>
+        public override void Init(ISLTitleTarget iTitleTarget, ISLResourceHolder iResourceHolder)
+        {
+            base.Init(iTitleTarget, iResourceHolder);
+            foreach (ExampleTitleObject titleObject in Items)
+            {
+                titleObject.Init(iTitleTarget, iResourceHolder);
+            }
+        }
+
+        public void Uninit()
+        {
+            foreach (ExampleTitleObject titleObject in Items)
+            {
+                titleObject.Uninit();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The caller's title object: each region's element is the one its XML names, made from the
+    /// renderer's library.
+    /// </summary>
+    public class ExampleTitleObject : TitleObjectBase
+    {
+        public ExampleTitleObject(TitleProjectBase parent)
+            : base(parent)
+        {
+        }
+
+        protected override TitleRegionBase DeserializeRegion(XmlTextReader reader)
+        {
+            string elementName = reader[TitleRegionBase.strElementXMLAttr];
+            Type elementType = String.IsNullOrEmpty(elementName) ? null : typeof(ISLTMTitleDesign).Assembly.GetType(elementName);
+            if (elementType == null)
+            {
+                throw new SLExceptionCreateRegion(TitleLog, "Unknown title element '" + elementName + "'.", null);
+            }
+            TitleRegionBase region = new TitleRegionBase(this, Activator.CreateInstance(elementType));
+            region.Name = reader[TitleRegionBase.strNameXMLAttr];
+            region.DeserializeProperties(reader);
+            return region;
+        }
+
+        public void Init(ISLTitleTarget iTitleTarget, ISLResourceHolder iResourceHolder)
+        {
+            InitRegions(iTitleTarget, iResourceHolder);
+        }
+
+        public void Uninit()
+        {
+            UninitRegions(true);
+        }
+    }
+}
