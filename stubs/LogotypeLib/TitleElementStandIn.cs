@@ -51,7 +51,7 @@ namespace LogotypeLib
         {
             Prop("Height", MELVETROKnownTypes.SLTMKT_INT32, SubShown, 32, new int[] { 8, 200 }),
             Prop("Outline", MELVETROKnownTypes.SLTMKT_FLOAT, SubShown, 1.0, new double[] { 0.0, 10.0 }),
-            Prop("Shadow", MELVETROKnownTypes.SLTMKT_COLOR, SubShown, unchecked((int)0x80000000), null),
+            Prop("Shadow", MELVETROKnownTypes.SLTMKT_COLOR, SubShown, System.Drawing.Color.FromArgb(128, 0, 0, 0), null),
         };
         readonly object[] _values, _fontValues;
         readonly bool[] _dummy;
@@ -62,7 +62,12 @@ namespace LogotypeLib
         public TitleElementStandIn()
         {
             _values = Defaults(_infos);
-            _fontValues = Defaults(_fontInfos);
+            // Sub-property values are kept as the types their grid rows show (int, double, Color).
+            _fontValues = _fontInfos.Select(info => info.defaultVal).ToArray();
+            for (int i = 0; i < _fontInfos.Length; i++)
+            {
+                _fontInfos[i].index = i;
+            }
             _dummy = new bool[_infos.Length];
         }
 
@@ -370,8 +375,7 @@ namespace LogotypeLib
 
         public void set_SubProp(int index, string subName, object value)
         {
-            int i = IndexOf(SubInfos(index), subName);
-            _fontValues[i] = Coerce(_fontInfos[i], value);
+            _fontValues[IndexOf(SubInfos(index), subName)] = value;
         }
         #endregion
 

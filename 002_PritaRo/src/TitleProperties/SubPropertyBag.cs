@@ -175,6 +175,9 @@ namespace PritaRo.TitleProperties {
                 continue;
               }
               var spec = new SubPropertySpec (CreateInfoFromXml (xmlRd), this);
+              // The saved sub-property takes the place of the one the element already gave.
+              int known = Properties.IndexOf (spec.Name);
+              if (known != -1) { Properties.RemoveAt (known); }
               Properties.Add (spec);
 
               var desc = new PropertySpecDescriptor (spec, this, spec.Name, null);
