@@ -436,17 +436,18 @@ namespace PritaRo
         }
 
         /// <summary>
-        /// Loads the element's own task again; throws when it cannot be loaded.
+        /// Loads the element's own task (a file or a text) again; throws when it cannot be loaded.
         /// </summary>
         public void ReloadTask()
         {
-            IRunTime.LoadTaskEx(IRunTime.TaskName, ETaskType.eTaskFile);
+            string task = IRunTime.TaskName;
+            IRunTime.LoadTaskEx(task, TitlePropertySpecFileName.IsFileSpec(task) ? ETaskType.eTaskFile : ETaskType.eTaskText);
         }
 
         /// <summary>
         /// Checks this region's part of a task file, the reader standing on its region element,
         /// without loading it: the element is asked for the loop kind (0 none, 1 looped, 2 a loop
-        /// that only gives the duration) and the duration in frames of the task file named by the
+        /// that only gives the duration) and the duration in frames of the task (file or text) in the
         /// region's task property. A region with no task in the file reports nothing. An element
         /// that refuses the task throws an ExternalException whose ErrorCode is the result.
         /// </summary>
@@ -457,6 +458,7 @@ namespace PritaRo
             msg = String.Empty;
             frames = 0;
             string task = null;
+            bool isText = false;
             if (!reader.IsEmptyElement)
             {
                 int depth = reader.Depth;
@@ -469,7 +471,6 @@ namespace PritaRo
                     TitlePropertySpecFileName spec = FindProperty(reader.Name) as TitlePropertySpecFileName;
                     if (spec != null && spec.IsTask)
                     {
-                        bool isText;
                         task = TitlePropertySpecFileName.ReadTask(reader, out isText);
                     }
                 }
@@ -479,7 +480,7 @@ namespace PritaRo
                 return;
             }
             int loops, duration, firstStop;
-            IRunTime.GetTaskInfoEx(task, ETaskType.eTaskFile, out loops, out duration, out firstStop);
+            IRunTime.GetTaskInfoEx(task, isText ? ETaskType.eTaskText : ETaskType.eTaskFile, out loops, out duration, out firstStop);
             if (getInfo)
             {
                 loop = loops;
