@@ -574,7 +574,7 @@ namespace PritaRo
         /// <summary>
         /// Returning null means this handler does not resolve the assembly.
         /// </summary>
-        private Assembly ScriptDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        private static Assembly ScriptDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             return null;
         }

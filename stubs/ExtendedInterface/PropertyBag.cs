@@ -101,10 +101,13 @@ namespace ExtendedInterface.Windows.Forms
             public override string Description { get { return spec.Description ?? base.Description; } }
             public override TypeConverter Converter { get { return spec.Converter; } }
 
-            /// <summary>The spec's editor, else one named by an EditorAttribute among its attributes.</summary>
+            /// <summary>
+            /// The spec's editor, else the one named at its construction, else one named by an
+            /// EditorAttribute among its attributes.
+            /// </summary>
             public override object GetEditor(Type editorBaseType)
             {
-                object editor = spec.GetEditor(editorBaseType);
+                object editor = spec.GetEditor(editorBaseType) ?? spec.GetNamedEditor(editorBaseType);
                 if (editor == null && spec.Attributes != null)
                 {
                     foreach (Attribute a in spec.Attributes)

@@ -53,11 +53,16 @@ namespace ExtendedInterface.Windows.Forms
             get { return true; }
         }
 
+        public virtual object GetEditor(Type editorBaseType)
+        {
+            return GetNamedEditor(editorBaseType);
+        }
+
         /// <summary>
         /// The editor named at construction when it is an editorBaseType, else null; it is created
         /// once and reused.
         /// </summary>
-        public virtual object GetEditor(Type editorBaseType)
+        internal object GetNamedEditor(Type editorBaseType)
         {
             if (_editor == null && _editorTypeName != null)
             {
