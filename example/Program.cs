@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using PritaRo.TitleProperties;
+using SLTitleHelperLib;
 
 namespace PritaRo.Example
 {
     /// <summary>
     /// The caller's part of the library: loads the sample title project, prints its title objects
-    /// with their regions and property values, and saves it to the file named on the command line.
+    /// with their regions and property values, runs it once, and saves it to the file named on the
+    /// command line.
     /// </summary>
     public static class Program
     {
@@ -34,6 +36,24 @@ namespace PritaRo.Example
                             Console.WriteLine("    {0} = {1}", spec.Name, spec.Value);
                         }
                     }
+                }
+                // Runs the project once on a target of its size: each title object is started and
+                // stopped, and says whether it (its script) handled that.
+                project.Init(new TitleTargetStandIn(project.DX, project.DY, project.FrameRate), null);
+                try
+                {
+                    foreach (TitleObjectBase titleObject in project.Items)
+                    {
+                        bool started, stopped;
+                        titleObject.OnStart(0, 0, out started);
+                        titleObject.OnStop(1, 0, out stopped);
+                        Console.WriteLine("{0}: script running {1}, start handled {2}, stop handled {3}",
+                            titleObject.Name, titleObject.IsScriptRunning, started, stopped);
+                    }
+                }
+                finally
+                {
+                    project.Uninit();
                 }
                 if (args.Length > 0)
                 {

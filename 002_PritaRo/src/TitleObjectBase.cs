@@ -572,9 +572,10 @@ namespace PritaRo
             }
         }
         /// <summary>
-        /// Returning null means this handler does not resolve the assembly.
+        /// Returning null means this handler does not resolve the assembly. It is static: the
+        /// script's domain holds it, and this object cannot be passed there.
         /// </summary>
-        private Assembly ScriptDomain_AssemblyResolve(object sender, ResolveEventArgs args)
+        private static Assembly ScriptDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             return null;
         }
