@@ -572,7 +572,8 @@ namespace PritaRo
             }
         }
         /// <summary>
-        /// Returning null means this handler does not resolve the assembly.
+        /// Returning null means this handler does not resolve the assembly. It is static: the
+        /// script's domain holds it, and this object cannot be passed there.
         /// </summary>
         private static Assembly ScriptDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
