@@ -58,7 +58,15 @@ namespace PritaRo.Example
             {
                 throw new SLExceptionCreateRegion(TitleLog, "Unknown title element '" + elementName + "'.", null);
             }
-            TitleRegionBase region = new TitleRegionBase(this, Activator.CreateInstance(elementType));
+            object element = Activator.CreateInstance(elementType);
+            TitleElementStandIn standIn = element as TitleElementStandIn;
+            if (standIn != null)
+            {
+                // Properties with a custom editor are edited by this assembly's TextEditorControl.
+                standIn.CustomEditorDll = typeof(TextEditorControl).Assembly.Location;
+                standIn.CustomEditorGuid = typeof(TextEditorControl).GUID.ToString();
+            }
+            TitleRegionBase region = new TitleRegionBase(this, element);
             region.Name = reader[TitleRegionBase.strNameXMLAttr];
             region.DeserializeProperties(reader);
             return region;

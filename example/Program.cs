@@ -1,15 +1,19 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using PritaRo.TitleProperties;
 
 namespace PritaRo.Example
 {
     /// <summary>
     /// The caller's part of the library: loads the sample title project, prints its title objects
-    /// with their regions and property values, and saves it to the file named on the command line.
+    /// with their regions and property values, and saves it to the file named on the command line,
+    /// or with --grid shows the first region's properties in a PropertyGrid.
     /// </summary>
     public static class Program
     {
+        [STAThread]
         public static int Main(string[] args)
         {
             // A console program: boxes answer by themselves, and warnings are answered No.
@@ -35,7 +39,21 @@ namespace PritaRo.Example
                         }
                     }
                 }
-                if (args.Length > 0)
+                if (args.Length > 0 && args[0] == "--grid")
+                {
+                    TitleRegionBase region = project.Items.Cast<TitleObjectBase>().First().Items[0];
+                    using (Form form = new Form())
+                    {
+                        PropertyGrid grid = new PropertyGrid();
+                        grid.Dock = DockStyle.Fill;
+                        grid.SelectedObject = region.PropertyBag;
+                        form.Text = region.FullName;
+                        form.ClientSize = new System.Drawing.Size(400, 560);
+                        form.Controls.Add(grid);
+                        Application.Run(form);
+                    }
+                }
+                else if (args.Length > 0)
                 {
                     using (FileStream stream = File.Create(args[0]))
                     {

@@ -536,7 +536,10 @@ namespace PritaRo
             xmlWr.WriteAttributeString(strElementXMLAttr, _titleComObject.GetType().FullName);
             foreach (TitlePropertySpec spec in PropertyBag.Properties)
             {
-                spec.Serialize(xmlWr, saveTaskOnly, saveAllProperty);
+                if (spec.IsSerialazable)
+                {
+                    spec.Serialize(xmlWr, saveTaskOnly, saveAllProperty);
+                }
             }
             xmlWr.WriteEndElement();
         }

@@ -37,7 +37,7 @@ namespace LogotypeLib
             Prop("Task", MELVETROKnownTypes.MELVETRO_FILENAME, Shown | MELVETROPropertyFlags.SLPF_WRITE_RUNTIME | MELVETROPropertyFlags.SLPF_TASK,
                 "", TaskMask + "All files (*.*)|*.*"),
             Prop("FramesPerLine", MELVETROKnownTypes.MELVETRO_INT, Editable, 25, new int[] { 1, 10000 }),
-            Prop("Speed", MELVETROKnownTypes.MELVETRO_DOUBLE, Editable, 1.0, new double[] { 0.0, 10.0 }),
+            Prop("Speed", MELVETROKnownTypes.MELVETRO_DOUBLE, Editable | MELVETROPropertyFlags.SLPF_CUSTOMPROPERTYUI, 1.0, new double[] { 0.0, 10.0 }),
             Prop("TimeOffset", MELVETROKnownTypes.MELVETRO_INT64, Editable, 0L, new long[] { 0, 1L << 40 }),
             Prop("BackColor", MELVETROKnownTypes.MELVETRO_COLOR, Editable, unchecked((int)0xFF000000), null),
             Prop("Font", MELVETROKnownTypes.MELVETRO_STRING, Editable | MELVETROPropertyFlags.SLPF_SUBPROPERTIES, "Sans", null),

@@ -60,16 +60,31 @@ namespace PritaRo.TitleProperties
                 track.Maximum = Convert.ToDouble(_propSpecs[0].Max);
                 track.EndInit();
                 track.Value = Convert.ToDouble(value is T ? value : _propSpecs[0].DefaultValue);
+                double start = track.Value;
                 track.ValueChanged += track_ValueChanged;
 
                 Control grid = service as Control;
                 if (grid != null)
                 {
-                    Point p = grid.PointToScreen(new Point(grid.Width - track.Width, grid.Height));
-                    track.Location = new Point(Math.Max(0, p.X), Math.Max(0, p.Y));
+                    // Right-aligned just below the row's focused edit box, else below the grid.
+                    Rectangle below = grid.ClientRectangle;
+                    foreach (Control control in grid.Controls)
+                    {
+                        if (control.ContainsFocus)
+                        {
+                            below = control.Bounds;
+                        }
+                    }
+                    below = grid.RectangleToScreen(below);
+                    track.Location = new Point(Math.Max(0, below.Right - track.Width), Math.Max(0, below.Bottom + 1));
                 }
                 service.ShowDialog(track);
                 track.ValueChanged -= track_ValueChanged;
+                // The grid sets the value given back, so a moved bar gives its own.
+                if (track.Value != start)
+                {
+                    value = Convert.ChangeType(track.Value, typeof(T));
+                }
                 track.Dispose();
                 _propSpecs = null;
             }
