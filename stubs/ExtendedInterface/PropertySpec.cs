@@ -2,7 +2,6 @@
 // PropertyBag shows (PropertySpec) and the arguments of the bag's value events.
 using System;
 using System.ComponentModel;
-using System.Drawing.Design;
 
 namespace ExtendedInterface.Windows.Forms
 {
@@ -28,12 +27,6 @@ namespace ExtendedInterface.Windows.Forms
             DefaultValue = defaultValue;
             _editorTypeName = editorTypeName;
             _converterTypeName = converterTypeName;
-            // The named editor is also an EditorAttribute, which the grid falls back to when an
-            // overridden GetEditor gives none.
-            if (editorTypeName != null)
-            {
-                Attributes = new Attribute[] { new EditorAttribute(editorTypeName, typeof(UITypeEditor)) };
-            }
         }
 
         public string Name { get; }
