@@ -5,18 +5,15 @@ using System.Xml;
 namespace PritaRo
 {
     /// <summary>
-    /// An error in a title XML file. The message goes to the title log that raised it, and the
-    /// log's dotted source is kept as LogSource.
+    /// An error in a title XML file. The message goes to the title log that raised it.
     /// </summary>
     [Serializable]
     public class SLXmlException : XmlException
     {
-        public string LogSource { get; private set; }
-
         public SLXmlException(TitleLog log, string message, Exception innerException, int lineNumber, int linePosition)
             : base(message, innerException, lineNumber, linePosition)
         {
-            LogSource = Error.Trace(log, Message);
+            Error.Trace(log, Message);
         }
 
         /// <summary>
@@ -36,30 +33,26 @@ namespace PritaRo
     [Serializable]
     public class SLArgumentException : ArgumentException
     {
-        public string LogSource { get; private set; }
-
         public SLArgumentException(TitleLog log, string message)
             : base(message)
         {
-            LogSource = Error.Trace(log, Message);
+            Error.Trace(log, Message);
         }
 
         public SLArgumentException(TitleLog log, string message, string paramName)
             : base(message, paramName)
         {
-            LogSource = Error.Trace(log, Message);
+            Error.Trace(log, Message);
         }
     }
 
     [Serializable]
     public class SLArgumentOutOfRangeException : ArgumentOutOfRangeException
     {
-        public string LogSource { get; private set; }
-
         public SLArgumentOutOfRangeException(TitleLog log, string paramName, object actualValue, string message)
             : base(paramName, actualValue, message)
         {
-            LogSource = Error.Trace(log, Message);
+            Error.Trace(log, Message);
         }
     }
 
@@ -69,12 +62,10 @@ namespace PritaRo
     [Serializable]
     public class SLException : ExternalException
     {
-        public string LogSource { get; private set; }
-
         public SLException(TitleLog log, string message, int hresult)
             : base(message, hresult)
         {
-            LogSource = Error.Trace(log, Message);
+            Error.Trace(log, Message);
         }
     }
 

@@ -994,6 +994,7 @@ namespace PritaRo
 
             ScriptDispose();
             base.Clear();
+            _chiefElement = NoChiefConst;
         }
 
         public override int Add(TitleRegionBase item)

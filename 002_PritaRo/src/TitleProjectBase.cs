@@ -207,8 +207,7 @@ namespace PritaRo
             }
 
             compCatMgr = null;
-            if (Marshal.IsComObject(manager))
-                Marshal.ReleaseComObject(manager);
+            Marshal.ReleaseComObject(manager);
 
             // на платформе x86 external элементы регистрирует sltmtitlewow64.dll
             try
@@ -242,8 +241,7 @@ namespace PritaRo
                 }
 
                 compCatMgr2 = null;
-                if (Marshal.IsComObject(manager2))
-                    Marshal.ReleaseComObject(manager2);
+                Marshal.ReleaseComObject(manager2);
             }
             catch
             { }

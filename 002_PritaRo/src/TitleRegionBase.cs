@@ -279,13 +279,11 @@ namespace PritaRo
 
         public double Volume
         {
-            get { return IRunTime.Volume; }
             set { IRunTime.Volume = value; }
         }
 
         public bool Mute
         {
-            get { return IRunTime.Mute; }
             set { IRunTime.Mute = value; }
         }
 

@@ -9,7 +9,7 @@ namespace Microsoft.JScript.Vsa
 {
     public enum JSVsaError
     {
-        EngineClosed,
+        EngineClosed = 1,
         EngineNotCompiled,
         EngineNotInitialized,
         EngineRunning,

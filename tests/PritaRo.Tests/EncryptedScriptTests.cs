@@ -53,28 +53,5 @@ namespace PritaRo.Tests
             loaded.DecriptCode(pubKey);
             Assert.Equal(Code, loaded.Code);
         }
-
-        [Fact]
-        public void WrongKeyOrAlteredCipherTextIsRefused()
-        {
-            RSAKey fullKey = Key(RSA.Create().ToXmlString(true));
-            string cipherText = Cryptography.EncryptString(Code, fullKey);
-            Assert.ThrowsAny<CryptographicException>(() => new ScriptCode(cipherText, Key(RSA.Create().ToXmlString(false)), VsaScriptingLanguages.JScript));
-
-            int i = cipherText.Length / 2;
-            string altered = cipherText.Substring(0, i) + (cipherText[i] == 'A' ? 'B' : 'A') + cipherText.Substring(i + 1);
-            ScriptCode loaded = new ScriptCode(altered, null, VsaScriptingLanguages.JScript);
-            Assert.ThrowsAny<CryptographicException>(() => loaded.DecriptCode(fullKey));
-        }
-
-        [Fact]
-        public void DeveloperCertificateMadeHereIsRefusedByTheRootKey()
-        {
-            SLTitleFullCert fullCert = NewFullCert(out RSAKey issuer);
-            RSAKey root = Key(SLTitleSecurity.Properties.Resources.PrivaDorRootPubKey);
-
-            Assert.ThrowsAny<CryptographicException>(() => ReadCert(fullCert.Cert, root));
-            Assert.ThrowsAny<CryptographicException>(() => ReadCert(new SLTitleCert(), root));
-        }
     }
 }

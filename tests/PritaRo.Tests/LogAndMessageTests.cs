@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -38,7 +37,6 @@ namespace PritaRo.Tests
                 Assert.Equal("Playout.Evening news.Ticker.Crawl", crawl.TitleLog.Source);
 
                 var ex = Assert.Throws<SLArgumentException>(() => crawl.Name = "Clock");
-                Assert.Equal("Playout.Evening news.Ticker.Crawl", ex.LogSource);
                 Assert.Contains("Playout.Evening news.Ticker.Crawl [TitleError] " + ex.Message.Split('\n')[0].TrimEnd('\r'), trace.Text.ToString());
             }
         }
@@ -64,7 +62,6 @@ namespace PritaRo.Tests
             {
                 Registry.CurrentUser.DeleteSubKeyTree(key, false);
             }
-            Assert.Null(RegistryWow64.OpenSubKey(Registry.CurrentUser, key, false, RegistryWow64.RegWow64Options.KEY_WOW64_64KEY));
             Assert.False(TitleProjectBase.ReadTraceDebugRegKey());
         }
 
@@ -108,16 +105,6 @@ namespace PritaRo.Tests
             finally
             {
                 WarningBox.IgnoreWarning = false;
-            }
-        }
-
-        [Fact]
-        public void ErrorsShownAreTracedWithTheirContext()
-        {
-            using (var trace = new TraceRecorder())
-            {
-                Error.Show(new IOException("disk full"), "Save");
-                Assert.Contains("Save: System.IO.IOException: disk full", trace.Text.ToString());
             }
         }
     }

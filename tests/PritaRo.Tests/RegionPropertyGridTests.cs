@@ -285,6 +285,22 @@ namespace PritaRo.Tests
             }
         }
 
+        [Fact]
+        public void ASavedSubPropertyKeepsTheElementsRangeAndEditorOnLoad()
+        {
+            string saved;
+            using (var project = Load("")) saved = Sample.Save(project);
+            using (var project = Sample.Load(saved))
+            using (var grid = Grid(Region(project)))
+            {
+                TitleRegionBase region = Region(project);
+                GridItem height = Row(grid, "Font").GridItems["Height"];
+                height.PropertyDescriptor.SetValue(region.PropertyBag, 500);
+                Assert.Equal(200, ((ISLTMTitleSubProperties)region.TitleComObject).get_SubProp(11, "Height"));
+                Assert.NotNull(Editor(height));
+            }
+        }
+
         [Theory]
         [InlineData("Speed", 0, 4.5)]
         [InlineData("Speed", 1, 7.5)]

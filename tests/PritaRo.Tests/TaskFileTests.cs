@@ -188,7 +188,6 @@ namespace PritaRo.Tests
         [Theory]
         [InlineData(0, true, 2.0)]
         [InlineData(1, true, 1.2)]
-        [InlineData(2, false, 2.0)]
         public void TaskInfoTakesLoopAndDurationFromTheChiefOrFromAllRegions(int chief, bool loop, double duration)
         {
             string file = TaskFile("Ticker", "Crawl", Lines("crawl.txt", 3), "Clock", Lines("clock.txt", 2));

@@ -25,6 +25,17 @@ namespace PritaRo.Tests
             return stream.ToArray();
         }
 
+        static byte[] RegionList(TitleObjectBase obj)
+        {
+            return Bytes(s =>
+            {
+                using (XmlTextWriter writer = new XmlTextWriter(s, Encoding.Unicode))
+                {
+                    TitleObjectBase.Serialize(writer, obj);
+                }
+            });
+        }
+
         [Fact]
         public void ObjectPropertiesAndRegionListsAreSavedAndLoaded()
         {
@@ -40,13 +51,7 @@ namespace PritaRo.Tests
                 // A region list is written as a template (z-order -1), so another object takes it
                 // once no region holds a z-order of its own.
                 Property(ticker.Items[1], "ZOrder").Value = 0;
-                byte[] regions = Bytes(s =>
-                {
-                    using (XmlTextWriter writer = new XmlTextWriter(s, Encoding.Unicode))
-                    {
-                        TitleObjectBase.Serialize(writer, ticker);
-                    }
-                });
+                byte[] regions = RegionList(ticker);
                 using (var copy = new ExampleTitleObject(project))
                 {
                     copy.LoadFromStream(new MemoryStream(regions));
@@ -54,6 +59,18 @@ namespace PritaRo.Tests
                     Assert.Equal(1, copy.ChiefElementIndex);
                     Assert.Equal(2.5, Property(copy.Items[0], "Speed").Value);
                 }
+            }
+        }
+
+        [Fact]
+        public void AnObjectWhoseChiefIsItsSecondRegionReloadsItsOwnRegionList()
+        {
+            using (var project = Sample.Load(ProjectFileTests.Project("count=\"1\" size=\"720, 576\"", ProjectFileTests.TwoRegions())))
+            {
+                TitleObjectBase obj = project.Items.First();
+                obj.LoadFromStream(new MemoryStream(RegionList(obj)));
+                Assert.Equal(2, obj.ChiefElementIndex);
+                Assert.True(obj.Items[1].IsChief && !obj.Items[0].IsChief);
             }
         }
 

@@ -882,7 +882,7 @@ namespace PritaRo.Scripting
                 this._flags = info.attributes;
                 ArrayList attrs = new ArrayList();
 
-                // The merge flag is true only when the read-only or hide hint is set.
+                // The merge flag is true only when the ReadOnly or Browsable flag is set.
                 MergablePropertyAttribute attr
                     = new MergablePropertyAttribute((this._flags & (ScriptPropertyFlags.ReadOnly | ScriptPropertyFlags.Browsable)) != 0);
                 attrs.Add(attr);

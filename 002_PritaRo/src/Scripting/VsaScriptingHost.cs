@@ -16,6 +16,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.Text;
 using System.Xml;
+using Microsoft.JScript;
 using Microsoft.JScript.Vsa;
 
 namespace PritaRo.Scripting {

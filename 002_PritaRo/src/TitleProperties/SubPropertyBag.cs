@@ -175,10 +175,11 @@ namespace PritaRo.TitleProperties {
                 continue;
               }
               var spec = new SubPropertySpec (CreateInfoFromXml (xmlRd), this);
-              // The saved sub-property takes the place of the one the element already gave.
+              // The element's own sub-property keeps its spec (range, editor) and only takes the
+              // saved value; the spec built from the file is added only when the element has none.
               int known = Properties.IndexOf (spec.Name);
-              if (known != -1) { Properties.RemoveAt (known); }
-              Properties.Add (spec);
+              if (known != -1) { spec = (SubPropertySpec)Properties [known]; }
+              else { Properties.Add (spec); }
 
               var desc = new PropertySpecDescriptor (spec, this, spec.Name, null);
               var fromConv = desc.Converter;
