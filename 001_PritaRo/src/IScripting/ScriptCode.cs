@@ -164,7 +164,7 @@ namespace PritaRo.IScripting
 			if (from.FileBased == false)
 			{
 
-				Code = from.Code;
+				_code = from.Code;
 				FileDraft = false;
 			}
 			else
@@ -300,11 +300,11 @@ namespace PritaRo.IScripting
 		/// </summary>
 		public bool CheckFileChange()
 		{
-			if (FileBased && _fileInfo != null && _fileInfo.Exists)
+			if (FileBased && _fileInfo != null)
 			{
 				_fileInfo.Refresh();
 				DateTime dtChange = _fileInfo.LastWriteTimeUtc;
-				return dtChange > _fileTime;
+				return _fileInfo.Exists && dtChange > _fileTime;
 			}
 
 			return false;
