@@ -225,9 +225,8 @@ namespace PritaRo
             }
             case EStandard.HDTV720p59: 
             {
-                // Matched by exact equality in GetFromParam, so a caller passing 59.94 will not
-                // find this entry.
-                _frameRate = 59.64;
+                // Matched by exact equality in GetFromParam.
+                _frameRate = 59.94;
                 _screenSize = new Size(1280, 720);
                 _interlaced = false;
                 break;

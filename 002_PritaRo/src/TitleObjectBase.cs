@@ -584,6 +584,8 @@ namespace PritaRo
         {
             SimpleHandler h = () =>
             {
+                // A repeated Init replaces the running script: its host and domain go first.
+                ScriptSeparateDispose();
                 ScriptHostSeparate = CreateScriptHost(true);
 
                 try
@@ -994,6 +996,7 @@ namespace PritaRo
 
             ScriptDispose();
             base.Clear();
+            ResetNames();
             _chiefElement = NoChiefConst;
         }
 
@@ -1535,6 +1538,12 @@ namespace PritaRo
             foreach (TitleRegionBase item in Items)
             {
                 item.Init(iServerTitleTarget, iResourceHolder, ref gZOrd);
+                // A repeated Init subscribes once: the handlers of the earlier Init go first.
+                item.StatusChangedEvent -= item_StatusChangedEvent;
+                item.StopTimeChangedEvent -= item_StopTimeChangedEvent;
+                item.ElementStartEvent -= item_ElementStartEvent;
+                item.ElementFinishingEvent -= item_ElementFinishingEvent;
+                item.ElementStopEvent -= item_ElementStopEvent;
                 item.StatusChangedEvent += item_StatusChangedEvent;
                 item.StopTimeChangedEvent += item_StopTimeChangedEvent;
                 item.ElementStartEvent += item_ElementStartEvent;
@@ -1778,14 +1787,17 @@ namespace PritaRo
                 throw new SLXmlException(this.TitleLog, msg, null, reader.LineNumber, reader.LinePosition);
             }
             // visible
-            try
+            if (!taskOnly)
             {
-                // A missing or invalid visible attribute means visible.
-                Visible = XmlConvert.ToBoolean(reader[strVisibleXMLAttr]);
-            }
-            catch
-            {
-                Visible = true;
+                try
+                {
+                    // A missing or invalid visible attribute means visible.
+                    Visible = XmlConvert.ToBoolean(reader[strVisibleXMLAttr]);
+                }
+                catch
+                {
+                    Visible = true;
+                }
             }
 
             // chief element

@@ -148,6 +148,11 @@ namespace PritaRo.Tests
 
             if (Environment.GetEnvironmentVariable("TEMP") == null)
                 Environment.SetEnvironmentVariable("TEMP", Path.GetTempPath());
+            using (VsaScriptingHost noCodeYet = NewHost())
+            {
+                noCodeYet.GenerateDebugInfo = true;
+                Assert.True(noCodeYet.GenerateDebugInfo);
+            }
             host.GenerateDebugInfo = true;
             Assert.True(host.GenerateDebugInfo);
             string debugDirectory = (string)host.VsaEngine.GetOption("DebugDirectory");

@@ -14,6 +14,7 @@ namespace PritaRo.Tests
             Assert.True(ntsc.Interlaced);
 
             Assert.Equal(EStandard.HDTV720p50, TVStandardHelper.GetFromParam(50, new Size(1280, 720), 0).Standard);
+            Assert.Equal(EStandard.HDTV720p59, TVStandardHelper.GetFromParam(59.94, new Size(1280, 720), 0).Standard);
             // Unknown rate (0) and unknown scan (-1): the size alone picks the standard.
             Assert.Equal(new Size(640, 480), TVStandardHelper.GetFromParam(0, new Size(640, 480), -1).ScreenSize);
             Assert.Equal(EStandard.VGA640x480p30, TVStandardHelper.GetFromParam(0, new Size(640, 480), -1).Standard);

@@ -441,7 +441,8 @@ namespace PritaRo.Scripting
 		}
 
         /// <summary>
-        /// Does nothing when the property is unknown or has no sub-properties.
+        /// Does nothing when the property or the sub-property is unknown, or the property has no
+        /// sub-properties.
         /// </summary>
         public void SetSubPropertyDummy(string propertyName, string subPropertyName, bool dummy)
         {
@@ -452,6 +453,7 @@ namespace PritaRo.Scripting
                 if (!spec.SubpropertiesPresent) return;
                 
                 int subIndex = spec.SubPropertyBag.Properties.IndexOf(subPropertyName);
+                if (subIndex == -1) return;
                 SubPropertyBag.SubPropertySpec subSpec = (SubPropertyBag.SubPropertySpec)spec.SubPropertyBag.Properties[subIndex];
                 subSpec.SetDummy(dummy);
             }

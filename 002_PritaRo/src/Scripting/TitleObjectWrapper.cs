@@ -104,6 +104,7 @@ namespace PritaRo.Scripting
 
         internal void InitRuntime(bool run)
         {
+            TerminateRuntime();
             _dispatcher = new DelegateDispatcher();
             if (run)
             {
@@ -160,7 +161,7 @@ namespace PritaRo.Scripting
         }
         internal MELVETRORunTimeStatus OnStatus(ref bool handled)
         {
-            if(!_parent.ScriptHostSeparate.IsRunning) return MELVETRORunTimeStatus.MELVETRORunTimeStatus_Finished;
+            if (_parent.ScriptHostSeparate == null || !_parent.ScriptHostSeparate.IsRunning) return MELVETRORunTimeStatus.MELVETRORunTimeStatus_Finished;
             TitleObjectHandler sink = TitleObjectEventStatus;
             TitleObjectEvenArgs e = new TitleObjectEvenArgs("Status");
             if (sink != null) { try { sink(this, ref e); } catch { } }
@@ -169,7 +170,7 @@ namespace PritaRo.Scripting
         }
         internal string OnTaskMask(ref bool handled)
         {
-            if (!_parent.ScriptHostSeparate.IsRunning) return string.Empty;
+            if (_parent.ScriptHostSeparate == null || !_parent.ScriptHostSeparate.IsRunning) return string.Empty;
             TitleObjectHandler sink = TitleObjectEventTaskMask;
             TitleObjectEvenArgs e = new TitleObjectEvenArgs("TaskMask");
             if (sink != null) { try { sink(this, ref e); } catch { } }
@@ -178,7 +179,7 @@ namespace PritaRo.Scripting
         }
         internal string OnGetTask(ref bool handled)
         {
-            if (!_parent.ScriptHostSeparate.IsRunning) return string.Empty;
+            if (_parent.ScriptHostSeparate == null || !_parent.ScriptHostSeparate.IsRunning) return string.Empty;
             TitleObjectHandler sink = TitleObjectEventGetTask;
             TitleObjectEvenArgs e = new TitleObjectEvenArgs("GetTask");
             if (sink != null) { try { sink(this, ref e); } catch { } }
@@ -187,7 +188,7 @@ namespace PritaRo.Scripting
         }
         internal bool OnGetLoopped(ref bool handled)
         {
-            if (!_parent.ScriptHostSeparate.IsRunning) return false;
+            if (_parent.ScriptHostSeparate == null || !_parent.ScriptHostSeparate.IsRunning) return false;
             TitleObjectHandler sink = TitleObjectEventGetLoopped;
             TitleObjectEvenArgs e = new TitleObjectEvenArgs("GetLoopped");
             if (sink != null) { try { sink(this, ref e); } catch { } }

@@ -305,7 +305,7 @@ namespace PritaRo.Scripting {
 				try {
 					// Encrypted source gets no debug directory, so no debug files are written for
 					// it.
-					if (this.ScriptCode.IsEncrypted == true) {
+					if (this.ScriptCode != null && this.ScriptCode.IsEncrypted == true) {
 						return;
 					}
 

@@ -213,6 +213,7 @@ namespace PritaRo.TitleProperties
             }
             height += (int)Math.Ceiling(size.Height);
             listBox.Items.Add(str);
+            g.Dispose();
 
             listBox.Size = new Size(maxWidth, height + 4);//4 - some padding
             listBox.SelectedIndexChanged += new EventHandler(ListBox_SelectedIndexChanged);
@@ -272,6 +273,7 @@ namespace PritaRo.TitleProperties
                 }
                 height += (int)Math.Ceiling(size.Height);
             }
+            g.Dispose();
             listBox.Size = new Size(maxWidth, height + 4);//4 - some padding
         }
 
@@ -310,6 +312,7 @@ namespace PritaRo.TitleProperties
                             value = v;
                         }
                     }
+                    cuiEditorForm.Dispose();
                 }
             }
             return value;

@@ -88,6 +88,7 @@ namespace PritaRo.TitleProperties
                             width = (int)System.Math.Ceiling(sz.Width);
                         height += (int)System.Math.Ceiling(sz.Height);
                     }
+                    g.Dispose();
                     listBox.Size = new Size(width, height);
                     listBox.Items.AddRange(propertySpec.Strings);
                     if ((value != null) && value is TitleEnum)
@@ -155,6 +156,7 @@ namespace PritaRo.TitleProperties
 				SizeF sz = g.MeasureString(s, listBox.Font);
 				height += (int)System.Math.Ceiling(sz.Height);
 			}
+			g.Dispose();
 			listBox.Size = new Size(width, height);
 		}
 		#endregion

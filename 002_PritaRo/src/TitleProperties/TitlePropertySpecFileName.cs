@@ -51,9 +51,13 @@ namespace PritaRo.TitleProperties
 						s_destinationDir = root.TrimEnd(Path.DirectorySeparatorChar);
 					}	
 				}
-				// A trailing separator is always added, so StartsWith in SerializeValue matches
-				// only whole directory names. For "C:\a\b.txt" the result is "C:\a\".
-				s_destinationDir = s_destinationDir + Path.DirectorySeparatorChar;
+				// A trailing separator is added, so StartsWith in SerializeValue matches only whole
+				// directory names. For "C:\a\b.txt" the result is "C:\a\". A plain file name
+				// leaves the directory empty, which turns off making paths relative.
+				if(!string.IsNullOrEmpty(s_destinationDir))
+				{
+					s_destinationDir = s_destinationDir + Path.DirectorySeparatorChar;
+				}
 			}
 		}
 
