@@ -423,8 +423,8 @@ namespace PritaRo
             };
             // BeginInvoke and EndInvoke run the creation on a thread-pool thread while this thread
             // waits for it. An exception thrown inside resurfaces from EndInvoke.
-            IAsyncResult iffy = h.BeginInvoke(null, null);
-            h.EndInvoke(iffy);
+            IAsyncResult asyncResult = h.BeginInvoke(null, null);
+            h.EndInvoke(asyncResult);
 
             // No IDE is created for an encrypted script.
             if (!ScriptCode.IsEncrypted)
@@ -476,8 +476,7 @@ namespace PritaRo
 
                     // Creates the host inside the new domain and unwraps a proxy to it.
                     ObjectHandle oh = ScriptDomain.CreateInstanceFrom(Assembly.GetExecutingAssembly().Location, "PritaRo.Scripting.VsaScriptingHost");
-                    object ts = oh.Unwrap();
-                    host = (IJSVsaScriptingHost)ts;
+                    host = (IJSVsaScriptingHost)oh.Unwrap();
                     host.Init(ScriptCode.Language, strItemName, codeBase, ScriptRootNameSpace, DebugScript);
                     // Only the separate, running host serves property-bag reads and writes.
                     // ScriptSeparateDispose detaches these handlers.
@@ -541,10 +540,10 @@ namespace PritaRo
                 object ret = ScriptWrapper.OnGetPropertyValue(e.Property.Name, out bHandled);
                 if (bHandled)
                 {
-                    ScriptPropertyBag.ScriptPropertySpec TiPropType = e.Property as ScriptPropertyBag.ScriptPropertySpec;
-                    if (TiPropType.Info.type == ScriptPropertyKnownTypes.eEnum)
+                    ScriptPropertyBag.ScriptPropertySpec propertySpec = e.Property as ScriptPropertyBag.ScriptPropertySpec;
+                    if (propertySpec.Info.type == ScriptPropertyKnownTypes.eEnum)
                     {
-                        e.Value = new ScriptPropertyBag.ScriptTitleEnum((Int32)ret, TiPropType);
+                        e.Value = new ScriptPropertyBag.ScriptTitleEnum((Int32)ret, propertySpec);
                     }
                     else
                     {
@@ -558,10 +557,10 @@ namespace PritaRo
         {
             if (IsScriptRunning)
             {
-                ScriptPropertyBag.ScriptPropertySpec TiPropType = e.Property as ScriptPropertyBag.ScriptPropertySpec;
+                ScriptPropertyBag.ScriptPropertySpec propertySpec = e.Property as ScriptPropertyBag.ScriptPropertySpec;
                 // The reverse of GetValue: enum values are unwrapped to their index before they
                 // reach the script.
-                if (TiPropType.Info.type == ScriptPropertyKnownTypes.eEnum)
+                if (propertySpec.Info.type == ScriptPropertyKnownTypes.eEnum)
                 {
                     ScriptWrapper.OnSetPropertyValue(e.Property.Name, ((ScriptPropertyBag.ScriptTitleEnum)e.Value).Value);
                 }
@@ -603,8 +602,8 @@ namespace PritaRo
                     throw;
                 }
             };
-            IAsyncResult iffy = h.BeginInvoke(null, null);
-            h.EndInvoke(iffy);
+            IAsyncResult asyncResult = h.BeginInvoke(null, null);
+            h.EndInvoke(asyncResult);
         }
         private void ScriptTerminate()
         {
@@ -1021,17 +1020,17 @@ namespace PritaRo
             // Keeps the chief pointing at the same region after removal. Removing the chief clears
             // it. Removing a region before it shifts it down. Example: chief 3 with index 0
             // removed becomes chief 2.
-            int prjIndex = _chiefElement - 1;
-            if (index == prjIndex)
+            int chiefIndex = _chiefElement - 1;
+            if (index == chiefIndex)
             {
                 Items[index].IsChief = false;
-                prjIndex = -1;
+                chiefIndex = -1;
             }
             else
             {
-                if (prjIndex > index)
+                if (chiefIndex > index)
                 {
-                    prjIndex--;
+                    chiefIndex--;
                 }
             }
 
@@ -1044,7 +1043,7 @@ namespace PritaRo
             base.RemoveAt(index);
             ResetNames();
 
-            ChiefElementIndex = prjIndex + 1; // устанавока видимого
+            ChiefElementIndex = chiefIndex + 1; // устанавока видимого
         }
 
         public override void Insert(int index, TitleRegionBase item)
@@ -1052,7 +1051,7 @@ namespace PritaRo
             // Keeps the chief on the same region. An insert at or before its index shifts it up.
             // Example: chief 2 with an insert at 0 becomes chief 3. With no chief, -1 never
             // reaches index, so the chief stays 0.
-            int indexPr = _chiefElement - 1;
+            int chiefIndex = _chiefElement - 1;
             base.Insert(index, item);
             if (ScriptHost != null)
             {
@@ -1061,11 +1060,11 @@ namespace PritaRo
 
             ResetNames();
 
-            if (indexPr >= index)
+            if (chiefIndex >= index)
             {
-                indexPr++;
+                chiefIndex++;
             }
-            ChiefElementIndex = indexPr + 1;
+            ChiefElementIndex = chiefIndex + 1;
         }
 
         public override int AddRange(TitleRegionBase[] x)
@@ -1102,11 +1101,8 @@ namespace PritaRo
 
         public string GetScriptTaskFilter()
         {
-            string ret = String.Empty;
             bool bHandled;
-            ret = OnGetTaskFileMask(out bHandled);
-
-            return ret;
+            return OnGetTaskFileMask(out bHandled);
         }
 
         public virtual string ScriptTask
@@ -1184,9 +1180,9 @@ namespace PritaRo
                     throw;
                 }
 
-                TitleRegionBase prjChief = GetChiefRegionForTask(value);
+                TitleRegionBase chiefRegion = GetChiefRegionForTask(value);
 
-                if (prjChief == null)
+                if (chiefRegion == null)
                 {
                     // An empty value clears the task of every region instead of loading a file.
                     if (!String.IsNullOrEmpty(value))
@@ -1223,12 +1219,12 @@ namespace PritaRo
                             }
                             catch
                             {
-                                prjChief.InternalLoadTask("");
+                                chiefRegion.InternalLoadTask("");
                                 throw;
                             }
                         }
 
-                        prjChief.InternalLoadTask(value);
+                        chiefRegion.InternalLoadTask(value);
                     }
                     catch
                     {
@@ -1287,7 +1283,7 @@ namespace PritaRo
             {
                 // Preview is switched off during the change and restored in finally, even when the
                 // new value is rejected.
-                bool temp = ParentBase.Preview;
+                bool preview = ParentBase.Preview;
                 ParentBase.Preview = false;
                 try
                 {
@@ -1311,14 +1307,14 @@ namespace PritaRo
                     // project's. Example: 5 plus a project base of 100 gives 105.
                     _ZOrderBase = value;
                     // 0 - значит берем циклически
-                    if (_ZOrderBase != 0 || !temp)
+                    if (_ZOrderBase != 0 || !preview)
                     {
                         ZOrderBaseReal = _ZOrderBase + ParentBase.ZOrderBase;
                     }
                 }
                 finally
                 {
-                    ParentBase.Preview = temp;
+                    ParentBase.Preview = preview;
                 }
             }
         }
@@ -1396,22 +1392,22 @@ namespace PritaRo
             // "Title_4". In "Title_x" the suffix does not parse, so the name becomes "Title_x_0".
             while (!IsUniqueObjectName(name))
             {
-                int frame = 0;
+                int suffix = 0;
                 int i = name.LastIndexOf('_');
                 if (i != -1)
                 {
                     try
                     {
-                        frame = int.Parse(name.Substring(i + 1, name.Length - i - 1));
-                        frame++;
+                        suffix = int.Parse(name.Substring(i + 1, name.Length - i - 1));
+                        suffix++;
                         name = name.Remove(i, name.Length - i);
                     }
                     catch
                     {
-                        frame = 0;
+                        suffix = 0;
                     }
                 }
-                name = name + "_" + frame.ToString();
+                name = name + "_" + suffix.ToString();
             }
             return name;
         }
@@ -1437,10 +1433,10 @@ namespace PritaRo
             {
                 // The host item is renamed before the new name is stored, so oldName still
                 // matches.
-                string value1 = GetUniqueName(value);
-                OnRename(_name, value1);
+                string uniqueName = GetUniqueName(value);
+                OnRename(_name, uniqueName);
 
-                _name = value1;
+                _name = uniqueName;
             }
         }
 
@@ -1627,7 +1623,7 @@ namespace PritaRo
                 if (exLoad != null  && !retryBegin)
                 {
                     // вторичный вызов  - не нужно
-                    throw (Exception)(exLoad);
+                    throw exLoad;
                 }
             }
         }
@@ -1830,7 +1826,7 @@ namespace PritaRo
             }
             if (!taskOnly)
             {
-                ChiefElementIndex = (chiefElement > count) ? 0 : chiefElement;
+                ChiefElementIndex = (chiefElement > count) ? NoChiefConst : chiefElement;
             }
             // Regions absent from the task file fall back to reloading their own task.
             if (taskOnly)
@@ -2466,7 +2462,7 @@ namespace PritaRo
 
             // An out-of-range chief becomes 0. A negative value is not clamped here, and the
             // setter throws.
-            ChiefElementIndex = (chiefElement > count) ? 0 : chiefElement;
+            ChiefElementIndex = (chiefElement > count) ? NoChiefConst : chiefElement;
             string taskFileName = TitlePropertySpecFileName.DestinationFileName;
             // With several regions and no task name yet, the default task file sits next to the
             // loaded file. Example: "show.abc" with object "Logo" gives "show.Logo.<task
@@ -3138,13 +3134,13 @@ namespace PritaRo
                 {
                     // Loads the running script's compiled bytes into this domain on each call. The
                     // assembly is returned only when its full name matches, otherwise null.
-                    Byte[] cs = ScriptHostSeparate.CompiledState;
-                    if (cs != null && cs.Length > 0)
+                    Byte[] compiledState = ScriptHostSeparate.CompiledState;
+                    if (compiledState != null && compiledState.Length > 0)
                     {
-                        Assembly ass = Assembly.Load(cs);
-                        if (ass != null && name == ass.FullName)
+                        Assembly assembly = Assembly.Load(compiledState);
+                        if (assembly != null && name == assembly.FullName)
                         {
-                            return ass;
+                            return assembly;
                         }
                     }
                 }
