@@ -176,9 +176,9 @@ namespace PritaRo
             // external ones.
             foreach (TitleCategory titleCategory in _titleCategories)
             {
-                uint cReq = 1;
+                uint cImplemented = 1;
                 Guid category = titleCategory._catid;
-                Guid iid = new Guid();
+                Guid requiredCategory = new Guid();
                 IEnumGUID enumIds = null;
 
                 // Get the IEnumCatId interface pointer.
@@ -186,7 +186,7 @@ namespace PritaRo
                 // cImplemented is 1, so classes in this single category are listed. cRequired is
                 // 0, so no required categories are checked and the Guid passed for them is
                 // ignored.
-                compCatMgr.RemoteEnumClassesOfCategories(cReq, ref category, 0, ref iid, out enumIds);
+                compCatMgr.RemoteEnumClassesOfCategories(cImplemented, ref category, 0, ref requiredCategory, out enumIds);
                 // Enumerate all supported controls
                 Guid clsid;
 
@@ -439,7 +439,7 @@ namespace PritaRo
         /// </summary>
         public TitleObjectsCollection Items
         {
-            get { return (TitleObjectsCollection)this; }
+            get { return this; }
         }
 
         /// <summary>

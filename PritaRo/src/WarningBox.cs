@@ -31,7 +31,7 @@ namespace PritaRo
         /// </summary>
         public static System.Windows.Forms.DialogResult Show(System.Exception ex, string name)
         {
-            if (Marshal.GetHRForException(ex) == -2147213312)
+            if (Marshal.GetHRForException(ex) == HWarningResult)
             {
                 return InternalShow(ex, name, MessageType.Warning, 2);
             }
@@ -56,23 +56,23 @@ namespace PritaRo
         /// </summary>
         protected static System.Windows.Forms.DialogResult InternalShow(string message, string caption, MessageType type, int stackLevel)
         {
-            string str = "PropertyLoadError";
-            System.Windows.Forms.MessageBoxButtons oK = System.Windows.Forms.MessageBoxButtons.OK;
-            System.Windows.Forms.MessageBoxIcon hand = System.Windows.Forms.MessageBoxIcon.Hand;
+            string messageKey = "PropertyLoadError";
+            System.Windows.Forms.MessageBoxButtons buttons = System.Windows.Forms.MessageBoxButtons.OK;
+            System.Windows.Forms.MessageBoxIcon icon = System.Windows.Forms.MessageBoxIcon.Hand;
             switch (type)
             {
                 case MessageType.Warning:
                     {
-                        str = "PropertyLoadWarning";
-                        oK = System.Windows.Forms.MessageBoxButtons.YesNo;
-                        hand = System.Windows.Forms.MessageBoxIcon.Question;
+                        messageKey = "PropertyLoadWarning";
+                        buttons = System.Windows.Forms.MessageBoxButtons.YesNo;
+                        icon = System.Windows.Forms.MessageBoxIcon.Question;
                         break;
                     }
                 case MessageType.WarningCreation:
                     {
-                        str = "CreatingRegionError";
-                        oK = System.Windows.Forms.MessageBoxButtons.YesNo;
-                        hand = System.Windows.Forms.MessageBoxIcon.Question;
+                        messageKey = "CreatingRegionError";
+                        buttons = System.Windows.Forms.MessageBoxButtons.YesNo;
+                        icon = System.Windows.Forms.MessageBoxIcon.Question;
                         break;
                     }
             }
@@ -80,7 +80,7 @@ namespace PritaRo
             // set, and errors answer OK.
             if (Suppress)
             {
-                if (oK == System.Windows.Forms.MessageBoxButtons.YesNo)
+                if (buttons == System.Windows.Forms.MessageBoxButtons.YesNo)
                 {
                     if (!IgnoreWarning)
                     {
@@ -101,10 +101,10 @@ namespace PritaRo
                 message = string.Join(Environment.NewLine, strArray);
             }
             // The possibly shortened text is placed into the localized template chosen above.
-            message = LocalizationManager.Inst.Format(typeof(WarningBox), str, new object[] { message });
+            message = LocalizationManager.Inst.Format(typeof(WarningBox), messageKey, new object[] { message });
             // The options value comes from MessageBoxOptionsEx, which holds native flag values
             // that the MessageBoxOptions enum does not define.
-            return System.Windows.Forms.MessageBox.Show(message, caption, oK, hand, System.Windows.Forms.MessageBoxDefaultButton.Button1, (System.Windows.Forms.MessageBoxOptions) MessageBoxOptionsEx.MB_HUGE_TOPMOST);
+            return System.Windows.Forms.MessageBox.Show(message, caption, buttons, icon, System.Windows.Forms.MessageBoxDefaultButton.Button1, (System.Windows.Forms.MessageBoxOptions) MessageBoxOptionsEx.MB_HUGE_TOPMOST);
         }
 
         public static System.Windows.Forms.DialogResult Show(string message, string caption, MessageType type)
