@@ -45,7 +45,7 @@ namespace PritaRo.Scripting
             {
                 // The template is wrapped in a new ScriptCode so the caller gets its own object
                 // rather than the entry held in the template list.
-                result = new ScriptCode((ScriptCode)templates.Items[TemplateIndex]);
+                result = new ScriptCode(templates.Items[TemplateIndex]);
             }
             catch (Exception ex)
             {

@@ -96,44 +96,44 @@ namespace PritaRo.Scripting
                 {
                     // get rid of destination dir info.
                     // This info is reconstructed at Load time.
-                    string val2 = val.ToString();
-                    if (!string.IsNullOrEmpty(val2))
+                    string path = val.ToString();
+                    if (!string.IsNullOrEmpty(path))
                     {
                         if (!string.IsNullOrEmpty(TitlePropertySpecFileName.DestinationDir)
-                            && val2.StartsWith(TitlePropertySpecFileName.DestinationDir, StringComparison.OrdinalIgnoreCase))
+                            && path.StartsWith(TitlePropertySpecFileName.DestinationDir, StringComparison.OrdinalIgnoreCase))
                         {
                             // Only a case-insensitive prefix match is removed. Paths outside the
                             // destination folder are written in full and come back unchanged on
                             // load.
-                            val2 = val2.Remove(0, TitlePropertySpecFileName.DestinationDir.Length);
+                            path = path.Remove(0, TitlePropertySpecFileName.DestinationDir.Length);
                         }
-                        xmlWr.WriteString(val2);
+                        xmlWr.WriteString(path);
                     }
                 }
                 else if (info.type == ScriptPropertyKnownTypes.eFolder)
                 {
                     // get rid of destination dir info.
                     // This info is reconstructed at Load time.
-                    string val2 = val.ToString();
-                    if (!string.IsNullOrEmpty(val2))
+                    string path = val.ToString();
+                    if (!string.IsNullOrEmpty(path))
                     {
                         if (!string.IsNullOrEmpty(TitlePropertySpecFileName.DestinationDir))
                         {
-                            string val3 = val2.TrimEnd('\\');
+                            string trimmedPath = path.TrimEnd('\\');
                             // Trailing backslashes are trimmed on both sides so "C:\Titles" and
                             // "C:\Titles\" count as the same folder. That folder is written as
                             // ".\" rather than as an empty string, because an empty text is not
                             // read back on load.
-                            if (val3.Equals(TitlePropertySpecFileName.DestinationDir.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
+                            if (trimmedPath.Equals(TitlePropertySpecFileName.DestinationDir.TrimEnd('\\'), StringComparison.OrdinalIgnoreCase))
                             {
-                                val2 = @".\";
+                                path = @".\";
                             }
-                            else if (val2.StartsWith(TitlePropertySpecFileName.DestinationDir, StringComparison.OrdinalIgnoreCase))
+                            else if (path.StartsWith(TitlePropertySpecFileName.DestinationDir, StringComparison.OrdinalIgnoreCase))
                             {
-                                val2 = val2.Remove(0, TitlePropertySpecFileName.DestinationDir.Length);
+                                path = path.Remove(0, TitlePropertySpecFileName.DestinationDir.Length);
                             }
                         }
-                        xmlWr.WriteString(val2);
+                        xmlWr.WriteString(path);
                     }
                 }
                 else if (info.type == ScriptPropertyKnownTypes.eEnum)
@@ -160,9 +160,9 @@ namespace PritaRo.Scripting
 			xmlWr.WriteEndElement();
 		}
 
-        string ConvertExtra(object p)
+        string ConvertExtra(object extra)
         {
-            string[] strArray = p as string[];
+            string[] strArray = extra as string[];
             if (strArray != null)
             {
                 StringBuilder builder = new StringBuilder();
@@ -218,15 +218,15 @@ namespace PritaRo.Scripting
             return info;
         }
 
-        string[] ParseExtra(string p)
+        string[] ParseExtra(string extra)
         {
             // An absent or empty attribute gives null extra data, not an array holding one empty
             // string.
-            if (string.IsNullOrEmpty(p))
+            if (string.IsNullOrEmpty(extra))
             {
                 return null;
             }
-            return XmlConvert.DecodeName(p).Split('|');
+            return XmlConvert.DecodeName(extra).Split('|');
         }
 
         public void Deserialize(XmlTextReader xmlRd)
@@ -399,8 +399,8 @@ namespace PritaRo.Scripting
                 return;
             }
 
-            ScriptPropertyInfo t = (e.Property as ScriptPropertyBag.ScriptPropertySpec).Info;
-            if (t.type == ScriptPropertyKnownTypes.eInt)
+            ScriptPropertyInfo info = (e.Property as ScriptPropertyBag.ScriptPropertySpec).Info;
+            if (info.type == ScriptPropertyKnownTypes.eInt)
             {
                 int val = 0;
                 if (e.Value is string)
@@ -416,7 +416,7 @@ namespace PritaRo.Scripting
                 {
                     return;
                 }
-                int[] vals = t.extra as int[];
+                int[] vals = info.extra as int[];
                 if (vals != null && vals.Length == 2 && vals[0] <= vals[1])
                 {
                     // min equal to max is accepted here and pins the value to it, although the
@@ -424,7 +424,7 @@ namespace PritaRo.Scripting
                     e.Value = System.Math.Max(vals[0], System.Math.Min(vals[1], val));
                 }
             }
-            if (t.type == ScriptPropertyKnownTypes.eDouble)
+            if (info.type == ScriptPropertyKnownTypes.eDouble)
             {
                 double val = 0;
                 if (e.Value is string)
@@ -440,7 +440,7 @@ namespace PritaRo.Scripting
                 {
                     return;
                 }
-                double[] vals = t.extra as double[];
+                double[] vals = info.extra as double[];
                 if (vals != null && vals.Length == 2 && vals[0] <= vals[1])
                 {
                     e.Value = System.Math.Max(vals[0], System.Math.Min(vals[1], val));
@@ -711,14 +711,14 @@ namespace PritaRo.Scripting
 
             public override bool Equals(object obj)
             {
-                ScriptTitleEnum copy = obj as ScriptTitleEnum;
+                ScriptTitleEnum other = obj as ScriptTitleEnum;
                 // Two values are equal only when they belong to specs with the same name and the
                 // same number of choices, and hold the same index.
-                if (copy == null || copy._spec.Strings.Length != this._spec.Strings.Length || copy._spec.Name != this._spec.Name)
+                if (other == null || other._spec.Strings.Length != this._spec.Strings.Length || other._spec.Name != this._spec.Name)
                 {
                     return false;
                 }
-                return (this._value == copy._value);
+                return (this._value == other._value);
             }
 
             public override int GetHashCode()
@@ -784,7 +784,7 @@ namespace PritaRo.Scripting
             }
 
             // string to ScriptTitleEnum.
-            public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo info, object value)
+            public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
             {
                 if (value is string)
                 {
@@ -813,7 +813,7 @@ namespace PritaRo.Scripting
                     throw new ArgumentException(ExtendedInterface.Localization.LocalizationManager.Inst.GetString(typeof(PritaRo.TitleProperties.TitlePropertySpec), "InvalidValue"));
                 }
 
-                return base.ConvertFrom(context, info, value);
+                return base.ConvertFrom(context, culture, value);
             }
 
 
@@ -935,8 +935,7 @@ namespace PritaRo.Scripting
             {
                 get
                 {
-                    bool readOnly = ((this._flags & (ScriptPropertyFlags.ReadOnly)) != 0);
-                    return readOnly;
+                    return ((this._flags & (ScriptPropertyFlags.ReadOnly)) != 0);
                 }
             }
 
@@ -944,8 +943,7 @@ namespace PritaRo.Scripting
             {
                 get
                 {
-                    bool browsable = ((this._flags & (ScriptPropertyFlags.Browsable)) != 0);
-                    return browsable;
+                    return ((this._flags & (ScriptPropertyFlags.Browsable)) != 0);
                 }
             }
 

@@ -177,8 +177,7 @@ namespace PritaRo.Scripting
                     ISLTMTitleChiefElement chief = _parent.IRunTime as ISLTMTitleChiefElement;
                     if (chief != null)
                     {
-                        double stopTime = chief.Stop(stop, duration)/ _parent.ParentBase.FrameRate;
-                        return stopTime;
+                        return chief.Stop(stop, duration)/ _parent.ParentBase.FrameRate;
                     }
                     else
                     {
@@ -272,10 +271,10 @@ namespace PritaRo.Scripting
         {
             try
             {
-                ISLTMTitleRunTime5 o = _parent.TitleComObject as ISLTMTitleRunTime5;
-                if (o != null)
+                ISLTMTitleRunTime5 runTime = _parent.TitleComObject as ISLTMTitleRunTime5;
+                if (runTime != null)
                 {
-                    o.SetPropertyDummy(name, dummy ? 1 : 0);
+                    runTime.SetPropertyDummy(name, dummy ? 1 : 0);
                 }
             }
             catch (System.Exception)

@@ -274,8 +274,7 @@ namespace PritaRo.Scripting
                 {                    
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                     System.IO.MemoryStream stream = new System.IO.MemoryStream(bytes);
-                    object obj = formatter.Deserialize(stream);
-                    array = obj as ScriptPropertyInfo[];
+                    array = formatter.Deserialize(stream) as ScriptPropertyInfo[];
                 }
             } catch { array = null; } }
             return array;

@@ -219,11 +219,11 @@ namespace PritaRo.Scripting {
 				// A failed compile throws rather than returning false. A false result here only
 				// comes from Run when the engine is already running.
 				throw new JSVsaException(JSVsaError.EngineNotCompiled);
-			} catch (JSVsaException ex1) {
+			} catch (JSVsaException ex) {
                 // The engine wraps some failures as UnknownError. Rethrowing the inner exception
                 // gives the caller the original exception type instead.
-                if (ex1.ErrorCode == JSVsaError.UnknownError && ex1.InnerException != null)
-                    throw ex1.InnerException;
+                if (ex.ErrorCode == JSVsaError.UnknownError && ex.InnerException != null)
+                    throw ex.InnerException;
                 throw;
 			} catch (Exception) {
 				throw;
@@ -268,11 +268,11 @@ namespace PritaRo.Scripting {
 				_engine.Compile();
 				if (this.IsCompiled) {
 					_compiledState = null;
-					byte[] CompiledSourceMapState;
+					byte[] debugInfo;
 					// Only the image is kept in CompiledState; the source map state is discarded.
 					// The snapshot is only replaced after a successful compile, so a failed
 					// compile leaves the previous image in place.
-					_engine.SaveCompiledState(out _compiledState, out CompiledSourceMapState);
+					_engine.SaveCompiledState(out _compiledState, out debugInfo);
 				}
 			} catch (Exception innerException) {
 				OnCompilerError(new VsaCompilerFatalError(innerException));
@@ -346,11 +346,11 @@ namespace PritaRo.Scripting {
 		/// <summary>
 		/// Internals the set script source.
 		/// </summary>
-		/// <param name="scriptScr">The script SRC.</param>
-		protected void InternalSetScriptSrc(string scriptScr) {
+		/// <param name="scriptSrc">The script SRC.</param>
+		protected void InternalSetScriptSrc(string scriptSrc) {
 			InternalCreateCodeItem();
 			String sImports = GetNamespaces();
-			_codeItem.SourceText = sImports + scriptScr;
+			_codeItem.SourceText = sImports + scriptSrc;
 		}
 
 		/// <summary>
@@ -491,7 +491,7 @@ namespace PritaRo.Scripting {
 				if (isAnEventSource)
 					_codeItem.AddEventSource(itemName, fullName);
 			_globalItemLookupTable.Add(itemName, instance);
-			OnClobalItemAdded(this, new GlogalItemEventArgs(this, globalItem, true));
+			OnGlobalItemAdded(this, new GlogalItemEventArgs(this, globalItem, true));
 
 		}
 
@@ -524,7 +524,7 @@ namespace PritaRo.Scripting {
 			}
 			// GlobalItemAdded is raised with false before the item is removed, so handlers can
 			// still reach the item in the engine.
-			OnClobalItemAdded(this, new GlogalItemEventArgs(this, globalItem, false));
+			OnGlobalItemAdded(this, new GlogalItemEventArgs(this, globalItem, false));
 			_engine.Items.Remove(itemName);
 			_globalItemLookupTable.Remove(itemName);
 		}
@@ -697,11 +697,11 @@ namespace PritaRo.Scripting {
 			}
 		}
 		/// <summary>
-		/// Called when [clobal item added].
+		/// Called when [global item added].
 		/// </summary>
 		/// <param name="sender">The sender.</param>
 		/// <param name="e">The <see cref="PritaRo.Scripting.GlogalItemEventArgs"/> instance containing the event data.</param>
-		private void OnClobalItemAdded(object sender, GlogalItemEventArgs e) {
+		private void OnGlobalItemAdded(object sender, GlogalItemEventArgs e) {
 			if (GlobalItemAdded != null)
 				GlobalItemAdded(sender, e);
 		}
