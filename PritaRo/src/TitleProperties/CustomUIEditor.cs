@@ -345,11 +345,11 @@ namespace PritaRo.TitleProperties
         /// GUID. Any failure, such as a bad GUID, a missing file or a type that does not implement
         /// ICustomUIEditorControl, returns null.
         /// </summary>
-        private ICustomUIEditorControl CreateControl(string dllName, string extra)
+        private ICustomUIEditorControl CreateControl(string dllName, string controlGuid)
         {
             try
             {
-                var guid = new Guid(extra);
+                var guid = new Guid(controlGuid);
                 var dll = dllName;
                 // A relative library path is resolved against the folder that contains the entry
                 // executable.

@@ -124,19 +124,19 @@ namespace PritaRo.TitleProperties {
       var info = new SubPropertyInfo ();
       info.name = XmlConvert.DecodeName (xmlRd [xmlAttrNameStr]);
       info.displayName = XmlConvert.DecodeName (xmlRd [xmlAttrDisplayNameStr]);
-      var melvetroTypeConv = new EnumConverter (info.type.GetType ());
+      var enumConv = new EnumConverter (info.type.GetType ());
       try {
         // A missing or unknown type name falls back to INT32 instead of failing the load.
-        info.type = (MELVETROKnownTypes)melvetroTypeConv.ConvertFromString (xmlRd [xmlAttrTypeStr]);
+        info.type = (MELVETROKnownTypes)enumConv.ConvertFromString (xmlRd [xmlAttrTypeStr]);
       }
       catch {
         info.type = MELVETROKnownTypes.SLTMKT_INT32;
       }
       info.category = XmlConvert.DecodeName (xmlRd [xmlAttrCategoryStr]);
       info.descr = XmlConvert.DecodeName (xmlRd [xmlAttrDescrStr]);
-      melvetroTypeConv = new EnumConverter (info.attributes.GetType ());
+      enumConv = new EnumConverter (info.attributes.GetType ());
       try {
-        info.attributes = (MELVETROPropertyFlags)melvetroTypeConv.ConvertFromString (xmlRd [xmlAttrFlagsStr]);
+        info.attributes = (MELVETROPropertyFlags)enumConv.ConvertFromString (xmlRd [xmlAttrFlagsStr]);
       }
       catch {
         // Unreadable flags fall back to visible only, so the property is neither read-only nor
@@ -148,11 +148,11 @@ namespace PritaRo.TitleProperties {
     }
 
     public void Deserialize (XmlTextReader xmlRdBase) {
-      string rbase = xmlRdBase.ReadInnerXml ();
-      if (string.IsNullOrEmpty (rbase.Trim ())) { return; }
+      string innerXml = xmlRdBase.ReadInnerXml ();
+      if (string.IsNullOrEmpty (innerXml.Trim ())) { return; }
       // ReadInnerXml has already moved the caller's reader past the element, so the copied text is
       // parsed by a reader of its own.
-      using (TextReader tr = new StringReader (rbase)) {
+      using (TextReader tr = new StringReader (innerXml)) {
         using (XmlTextReader xmlRd = new XmlTextReader (tr)) {
           while (xmlRd.Read ()) {
             if (xmlRd.NodeType == XmlNodeType.Element
@@ -369,7 +369,6 @@ namespace PritaRo.TitleProperties {
       public override INumEditable<T> [] FindPropertySpec (
         ITypeDescriptorContext context) {
         var coll = new ArrayList ();
-        var inst = context.Instance;
         var descr = context.PropertyDescriptor
           as PropertySpecDescriptor;
         if (descr != null) {
@@ -443,8 +442,8 @@ namespace PritaRo.TitleProperties {
           try {
             // The dictionary indexer throws for a name not yet recorded. The catch records false,
             // so later reads find the key.
-            bool? canMerge = this.Bag.DummyFlags [this.Name];
-            result = (bool)(canMerge == null ? false : canMerge);
+            bool? dummyFlag = this.Bag.DummyFlags [this.Name];
+            result = (bool)(dummyFlag == null ? false : dummyFlag);
           }
           catch {
             this.Bag.DummyFlags [this.Name] = false;

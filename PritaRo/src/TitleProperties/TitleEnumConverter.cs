@@ -78,7 +78,7 @@ namespace PritaRo.TitleProperties
             return base.CanConvertFrom(context, sourceType);
 		}
 
-        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo info, object value)
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
             if (value is String)
             {
@@ -108,7 +108,7 @@ namespace PritaRo.TitleProperties
             }
             else
             {
-                return base.ConvertFrom(context, info, value);
+                return base.ConvertFrom(context, culture, value);
             }
         }
 

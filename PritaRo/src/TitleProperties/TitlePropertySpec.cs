@@ -327,8 +327,8 @@ namespace PritaRo.TitleProperties
 			string AtrValue = xmlRd[valueXMLAttrStr];
 			if (AtrValue == null)
 			{
-				string ErrName = LocalizationManager.Inst.FormatP(typeof(TitlePropertySpec), Region.Design.name, "XMLAttributeIsMissing", valueXMLAttrStr, xmlRd.Name);
-				throw new SLXmlException(Region.TitleLog, ErrName, null, xmlRd.LineNumber, xmlRd.LinePosition);
+				string errorMessage = LocalizationManager.Inst.FormatP(typeof(TitlePropertySpec), Region.Design.name, "XMLAttributeIsMissing", valueXMLAttrStr, xmlRd.Name);
+				throw new SLXmlException(Region.TitleLog, errorMessage, null, xmlRd.LineNumber, xmlRd.LinePosition);
 			}
 			return AtrValue;
 		}
@@ -359,8 +359,8 @@ namespace PritaRo.TitleProperties
 		public void Serialize(XmlWriter xmlWr, bool saveTask, bool saveAllProperty)
 		{
 			object propValue = Value;
-			bool s = NeedSave(propValue, saveTask, saveAllProperty); // if we must save it
-			if (!s)					// if we shouldn't
+			bool needSave = NeedSave(propValue, saveTask, saveAllProperty); // if we must save it
+			if (!needSave)					// if we shouldn't
 			{
 				return;
 			}

@@ -21,8 +21,7 @@ namespace PritaRo.TitleProperties
 				// The stored int is read as ARGB, so alpha is kept, e.g. -16777216 gives opaque
 				// black.
 				object outValue = Region.Design.get_Prop(Index);
-				System.Drawing.Color z = System.Drawing.Color.FromArgb((Int32)outValue);
-				return z;
+				return System.Drawing.Color.FromArgb((Int32)outValue);
 			}
 			set
 			{

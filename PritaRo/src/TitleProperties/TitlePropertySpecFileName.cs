@@ -125,7 +125,7 @@ namespace PritaRo.TitleProperties
 				{
 					// During load, or for any other HRESULT, the error is passed on. Only that one
 					// HRESULT leads to the warning box.
-					if( IsDeserialization || (Marshal.GetHRForException(ex) != unchecked((int)0x80042000)) )
+					if( IsDeserialization || (Marshal.GetHRForException(ex) != WarningBox.HWarningResult) )
 						throw;
 					// Any answer other than Yes clears the value rather than keeping the rejected
 					// path.

@@ -78,7 +78,7 @@ namespace PritaRo.TitleProperties
 
 				// Index 4 is kept unique in the shared ZOrderCollection. A value of 0 is never
 				// entered there.
-				if(Index == 4)
+				if(Index == TitleRegionBase.ZOrderPropertyIndex)
 				{
 					bool preview = Region.Preview;
 					// Preview is turned off while the change is applied and restored in finally,

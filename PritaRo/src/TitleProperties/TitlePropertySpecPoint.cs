@@ -28,8 +28,7 @@ namespace PritaRo.TitleProperties
 				// The design object stores a point as an int array of two, ordered by PointIndex.
 				iary = (int[])val;
 				if( 2 != iary.Length ) throw new System.InvalidCastException();
-				Point pval = new Point ( iary[(int)PointIndex.X], iary[(int)PointIndex.Y] );
-				return pval;
+				return new Point ( iary[(int)PointIndex.X], iary[(int)PointIndex.Y] );
 			}
 			set
 			{
@@ -38,7 +37,7 @@ namespace PritaRo.TitleProperties
 				sary[(int)PointIndex.X] = p.X;
 				sary[(int)PointIndex.Y] = p.Y;
 							
-				Region.Design.set_Prop( Index,(System.Object) sary );
+				Region.Design.set_Prop( Index,sary );
 				// Clip rectangles are rebuilt after every change, because position affects them.
 				Region.BuildClipRects();
 			}

@@ -29,10 +29,9 @@ namespace PritaRo.TitleProperties
 				// RectangleIndex.
 				iary = (int[])val;
 				if( 4 != iary.Length ) throw new System.InvalidCastException();
-				Rectangle rval = new Rectangle ( 
+				return new Rectangle ( 
 					iary[(int)RectangleIndex.Left], iary[(int)RectangleIndex.Top],
 					iary[(int)RectangleIndex.Width], iary[(int)RectangleIndex.Height] );
-				return rval;
 			}
 
 			set
@@ -44,7 +43,7 @@ namespace PritaRo.TitleProperties
 				sary[(int)RectangleIndex.Width] = r.Width;
 				sary[(int)RectangleIndex.Height] = r.Height;
 							
-				Region.Design.set_Prop( Index , (System.Object)sary );
+				Region.Design.set_Prop( Index , sary );
 				// Clip rectangles are rebuilt after every change to the rectangle.
 				Region.BuildClipRects();
 			}

@@ -28,8 +28,7 @@ namespace PritaRo.TitleProperties
 				// The design object stores a size as an int array of two, ordered by SizeIndex.
 				iary = (int[])val;
 				if( 2 != iary.Length ) throw new System.InvalidCastException();
-				Size sval = new Size ( iary[(int)SizeIndex.Width], iary[(int)SizeIndex.Height] );
-				return sval;
+				return new Size ( iary[(int)SizeIndex.Width], iary[(int)SizeIndex.Height] );
 			}
 
 			set
@@ -39,7 +38,7 @@ namespace PritaRo.TitleProperties
 				sary[(int)SizeIndex.Width] = s.Width;
 				sary[(int)SizeIndex.Height] = s.Height;
 							
-				Region.Design.set_Prop( Index,(System.Object)sary );
+				Region.Design.set_Prop( Index,sary );
 				// Clip rectangles are rebuilt after every change, because size affects them.
 				Region.BuildClipRects();
 			}

@@ -25,7 +25,7 @@ namespace PritaRo.TitleProperties
 			{
 				// Index 1 is sent to Region.Name instead of the design object, so any rules on the
 				// name setter apply.
-				if( Index == 1 )
+				if( Index == TitleRegionBase.NamePropertyIndex )
 				{
 					this.Region.Name = (string)value;
 					return;
